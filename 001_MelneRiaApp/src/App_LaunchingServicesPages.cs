@@ -1,0 +1,275 @@
+using System;
+using System.Net;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Navigation;
+using System.Windows.Resources;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media.Animation;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Tasks;
+using Microsoft.Phone.Shell;
+using System.Windows.Input;
+using System.Resources;
+
+using LanvoNia;
+
+namespace MelneRiaApp {
+    public static class Analytics
+    {
+        private const string UtmGifLocation = "http://www.google-analytics.com/__utm.gif";
+        private const string Version = "4.4sa";
+
+        private static readonly Regex IpAddressMatcher = new Regex(@"^([^.]+\.[^.]+\.[^.]+\.).*");
+
+        private static bool IsEmpty(string input)
+        {
+            return (string.IsNullOrEmpty(input) || input == "-");
+        }
+
+        private static string GetIP(string remoteAddress)
+        {
+            if (IsEmpty(remoteAddress))
+            {
+                return "";
+            }
+            Match m = IpAddressMatcher.Match(remoteAddress);
+            if (m.Success)
+            {
+                return m.Groups[1] + "0";
+            }
+            else
+            {
+                return "";
+            }
+        }
+
+        private static string GetRandomNumber()
+        {
+            Random r = new Random();
+            return r.Next(Int32.MaxValue).ToString();
+        }
+
+        private static void SendRequestToGoogleAnalytics(string utmUrl)
+        {
+            try
+            {
+                WebClient client = new WebClient();
+                client.OpenReadAsync(new Uri(utmUrl));
+            }
+            catch (Exception) { }
+        }
+
+        private static void TrackPageView(string documentReferer,
+            string documentPath, string account, string userAgent,
+            string visitorId, string remoteAddress)
+        {
+            TimeSpan timeStamp = DateTime.Now - new DateTime(1970, 1, 1).ToLocalTime();
+            string elapsedSeconds = timeStamp.TotalSeconds.ToString();
+            string domain = "";
+
+            if (IsEmpty(documentReferer))
+            {
+                documentReferer = "-";
+            }
+            else
+            {
+                documentReferer = HttpUtility.UrlDecode(documentReferer);
+            }
+            if (IsEmpty(documentPath))
+            {
+                documentPath = "";
+            }
+            else
+            {
+                documentPath = HttpUtility.UrlDecode(documentPath);
+            }
+            if (IsEmpty(userAgent))
+            {
+                userAgent = "";
+            }
+
+            StringBuilder url = new StringBuilder();
+            url.Append(UtmGifLocation);
+            url.Append("?utmwv=").Append(Version);
+            url.Append("&utmn=").Append(GetRandomNumber());
+            url.Append("&utmhn=").Append(HttpUtility.UrlEncode(domain));
+            url.Append("&utmr=").Append(HttpUtility.UrlEncode(documentReferer));
+            url.Append("&utmp=").Append(HttpUtility.UrlEncode(documentPath));
+            url.Append("&utmac=").Append(account);
+            url.Append("&utmcc=__utma%3D999.999.999.999.999.1%3B");
+            url.Append("&utmvid=").Append(visitorId);
+            url.Append("&utmip=").Append(GetIP(remoteAddress));
+
+            SendRequestToGoogleAnalytics(url.ToString());
+        }
+
+        public static void Record(string documentReferer, string documentPath, string account, string userAgent, string visitorId, string remoteAddress) {
+            TrackPageView(documentReferer, documentPath, account, userAgent, visitorId, remoteAddress);
+        }
+    }
+
+
+    public partial class LoginPage : BasePage
+    {
+        private bool _openMainPage;
+
+        public LoginPage()
+        {
+            InitializeComponent();
+            InitializeProgressIndicator(false, "Signing in...");
+        }
+
+        public LoginPage(bool openMainPage)
+            : this()
+        {
+            _openMainPage = openMainPage;
+        }
+
+        private void LoginPage_Loaded(object sender, RoutedEventArgs e)
+        {
+            var queryStrings = NavigationContext.QueryString;
+            if (queryStrings.ContainsKey("openMainPage"))
+            {
+                _openMainPage = bool.Parse(queryStrings["openMainPage"]);
+            }
+
+            UserNameTextBox.Text = App.AppSettings.UserName;
+            PasswordTextBox.Password = App.AppSettings.Password;
+
+            HideNetworkProgress();
+        }
+
+        protected override void OnNavigatedFrom(NavigationEventArgs e)
+        {
+            base.OnNavigatedFrom(e);
+
+            StateUtil.PreserveState(State, UserNameTextBox);
+            StateUtil.PreserveState(State, PasswordTextBox);
+            SetPreservePageState();
+        }
+
+        protected override void OnNavigatedTo(NavigationEventArgs e)
+        {
+            base.OnNavigatedTo(e);
+
+            if (!LoginRequest.IsLoginRequired())
+            {
+                GoToMainPage();
+                return;
+            }
+
+            if (CanRestorePageState())
+            {
+                StateUtil.RestoreState(State, UserNameTextBox, UserNameTextBox.Text);
+                StateUtil.RestoreState(State, PasswordTextBox, PasswordTextBox.Password);
+            }
+        }
+
+        protected override void OnBackKeyPress(System.ComponentModel.CancelEventArgs e) 
+        {
+            base.OnBackKeyPress(e);
+        }
+
+        private void TextBox_KeyUp(object sender, KeyEventArgs e)
+        {
+            switch (e.Key)
+            {
+                case Key.Enter:
+                    SignInButton.Focus();
+                    break;
+            }
+        }
+
+        private void SignInButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (!String.IsNullOrEmpty(UserNameTextBox.Text) && !String.IsNullOrEmpty(PasswordTextBox.Password))
+            {
+                ShowNetworkProgress();
+                App.AppSettings.UserName = UserNameTextBox.Text;
+                App.AppSettings.Password = PasswordTextBox.Password;
+                App.AppSettings.Save();
+                bool? res = LoginRequest.LoginAsync((succeeded) => {
+                    Dispatcher.BeginInvoke(() => {
+                        LoginCompleted(succeeded);
+                    });
+                } , () =>
+                {
+                    Dispatcher.BeginInvoke(() =>
+                    {
+                        LoginRequired();
+                    });
+                });
+                if (res == null)
+                {
+                    return;
+                }
+                if (res == true)
+                {
+                    LoginCompleted(true);
+                }
+                else
+                {
+                    LoginRequired();
+                }
+            }
+        }
+
+        private void GoToMainPage()
+        {
+            if (_openMainPage)
+            {
+                OpenPage("/MainPage.xaml");
+            }
+            else
+            {
+                GoBack();
+            }
+        }
+
+        private void LoginCompleted(bool succeeded)
+        {
+            if (succeeded)
+            {
+                GoToMainPage();
+            }
+            else
+            {
+                ErrorTextBox.Text = "Network error. Please try again later.";
+                UserNameTextBox.Focus();
+            }
+            HideNetworkProgress();
+        }
+
+        private void LoginRequired()
+        {
+            ErrorTextBox.Text = "Incorrect username or password";
+            UserNameTextBox.Focus();
+            HideNetworkProgress();
+        }
+
+        private void SignUpButton_Click(object sender, RoutedEventArgs e)
+        {
+            NavigateTo(string.Format("/SignUpPage.xaml?userName={0}&password={1}",
+                UserNameTextBox.Text, PasswordTextBox.Password), false);
+        }
+
+        protected override void ShowNetworkProgress()
+        {
+            ShowProgressIndicator(true);
+            SignInButton.IsEnabled = false;
+            SignUpButton.IsEnabled = false;
+            ErrorTextBox.Text = string.Empty;
+        }
+
+        protected override void HideNetworkProgress()
+        {
+            SignUpButton.IsEnabled = true;
+            SignInButton.IsEnabled = true;
+            ShowProgressIndicator(false);
+        }
+    }
+}

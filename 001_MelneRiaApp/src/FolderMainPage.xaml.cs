@@ -1,0 +1,124 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+using LanvoNia;
+
+namespace MelneRiaApp
+{
+    /// <summary>
+    /// Hides folder rows by prefixing their Id with an underscore rather than removing them from
+    /// the list.
+    /// </summary>
+    internal class MainFolderFilterHelper
+    {
+        private bool _showActiveFoldersOnly;
+
+        public bool ShowActiveFolders { get { return _showActiveFoldersOnly; } set { _showActiveFoldersOnly = value; } }
+
+        public void ToggleAtiveFolders(ObservableCollection<MainFolderViewModel> folderItems, FolderCollection folderCollection, DateTime date)
+        {
+            _showActiveFoldersOnly = !_showActiveFoldersOnly;
+            ApplyAtiveFolders(folderItems, folderCollection, date);
+        }
+
+        public void ApplyAtiveFolders(ObservableCollection<MainFolderViewModel> folderItems, FolderCollection folderCollection, DateTime date)
+        {
+            // Display only those folders and goals that are active today.
+            foreach (MainFolderViewModel vm in folderItems)
+            {
+                // Rows with a CategoryId are headers and are never hidden.
+                if (string.IsNullOrEmpty(vm.CategoryId))
+                {
+                    Folder folder = folderCollection[new Guid(RemoveLeadingString(vm.Id, "_"))];
+                    while (folder.HasSameDateAsParent) folder = folderCollection[folder.ParentId];
+                    if (_showActiveFoldersOnly)
+                    {
+                        // A folder counts as active when the date falls within its start and end
+                        // dates, inclusive.
+                        if (folder.StartDate > date || folder.EndDate < date)
+                            HideFolder(vm);
+                        else
+                            ShowFolder(vm);
+                    }
+                    else
+                    {
+                        ShowFolder(vm);
+                    }
+                }
+            }
+        }
+
+        private void ShowFolder(MainFolderViewModel folder)
+        {
+            folder.Id = RemoveLeadingString(folder.Id, "_");
+        }
+
+        private void HideFolder(MainFolderViewModel folder)
+        {
+            if (!folder.Id.StartsWith("_"))
+            {
+                // The check keeps the prefix to a single underscore when hiding is applied
+                // repeatedly.
+                folder.Id = "_" + folder.Id;
+            }
+        }
+
+        private string RemoveLeadingString(string s, string value)
+        {
+            return !s.StartsWith(value) ? s : s.Substring(value.Length, s.Length - value.Length);
+        }
+    }
+
+    internal class MainGoalFilterHelper
+    {
+        private bool _showActiveGoalsOnly;
+
+        public bool ShowActiveGoals { get { return _showActiveGoalsOnly; } set { _showActiveGoalsOnly = value; } }
+
+        public void ToggleActiveGoals(ObservableCollection<MainGoalViewModel> goalItems, FolderCollection folderCollection, DateTime date)
+        {
+            _showActiveGoalsOnly = !_showActiveGoalsOnly;
+            ApplyActiveGoals(goalItems, folderCollection, date);
+        }
+
+        public void ApplyActiveGoals(ObservableCollection<MainGoalViewModel> goalItems, FolderCollection folderCollection, DateTime date)
+        {
+            // Display only those folders and goals that are active today.
+            foreach (MainGoalViewModel vm in goalItems)
+            {
+                // Header rows have no Id and are skipped.
+                if (!string.IsNullOrEmpty(vm.Id))
+                {
+                    Folder folder = folderCollection[vm.FolderId];
+                    while (folder.HasSameDateAsParent) folder = folderCollection[folder.ParentId];
+                    if (_showActiveGoalsOnly)
+                    {
+                        // A goal is active when its folder's effective date range contains the
+                        // date.
+                        if (folder.StartDate > date || folder.EndDate < date)
+                            HideGoal(vm);
+                        else
+                            ShowGoal(vm);
+                    }
+                    else
+                    {
+                        ShowGoal(vm);
+                    }
+                }
+            }
+        }
+
+        private void ShowGoal(MainGoalViewModel goal)
+        {
+            if (goal.Id.StartsWith("_")) goal.Id = goal.Id.Substring(1, goal.Id.Length - 1);
+        }
+
+        private void HideGoal(MainGoalViewModel goal)
+        {
+            if (!goal.Id.StartsWith("_")) goal.Id = "_" + goal.Id;
+        }
+    }
+}

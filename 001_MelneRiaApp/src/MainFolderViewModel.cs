@@ -1,0 +1,100 @@
+using System;
+
+namespace MelneRiaApp
+{
+    /// <summary>
+    /// One row of the indented folder list. A row with a CategoryId and no Id is a category header;
+    /// folder rows have an Id and no CategoryId.
+    /// </summary>
+    public class MainFolderViewModel : BaseViewModel
+    {
+        private string m_id;
+        private string m_categoryId;
+        private string m_name;
+        private string m_dateRange;
+        private DateTime m_isLocal;
+
+        public string Id
+        {
+            get
+            {
+                return m_id;
+            }
+            set
+            {
+                if (m_id != value)
+                {
+                    m_id = value;
+                    NotifyPropertyChanged("Id");
+                }
+            }
+        }
+
+        public string CategoryId
+        {
+            get
+            {
+                return m_categoryId;
+            }
+            set
+            {
+                if (m_categoryId != value)
+                {
+                    m_categoryId = value;
+                    NotifyPropertyChanged("CategoryId");
+                }
+            }
+        }
+
+        public string Name
+        {
+            get
+            {
+                return m_name;
+            }
+            set
+            {
+                if (m_name != value)
+                {
+                    m_name = value;
+                    NotifyPropertyChanged("Name");
+                }
+            }
+        }
+
+        public string DateRange
+        {
+            get
+            {
+                return m_dateRange;
+            }
+            set
+            {
+                if (m_dateRange != value)
+                {
+                    m_dateRange = value;
+                    NotifyPropertyChanged("DateRange");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Despite its name this holds a time stamp, not a flag; it is copied from Folder.IsLocal.
+        /// </summary>
+        public DateTime IsLocal
+        {
+            get
+            {
+                return m_isLocal;
+            }
+            set
+            {
+                if (m_isLocal != value)
+                {
+                    m_isLocal = value;
+                    NotifyPropertyChanged("IsLocal");
+                }
+            }
+        }
+    }
+}
