@@ -103,7 +103,7 @@ namespace MelneRiaAgent
 
         private void OnSaveModifiedData(RequestResult result, object state, long foldersSyncTime, long tasksSyncTime)
         {
-            if (result == RequestResult.Success)
+            if (result == RequestResult.Succeeded)
             {
                 // A negative time means the sync returned none, so the stored settings value is
                 // used.

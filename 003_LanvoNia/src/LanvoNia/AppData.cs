@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Threading;
-using LanvoNia.Services;
 
 namespace LanvoNia
 {

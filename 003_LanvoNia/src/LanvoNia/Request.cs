@@ -35,7 +35,7 @@ namespace LanvoNia
         {
             if (Completed != null)
             {
-                Completed(succeeded ? RequestResult.Success : RequestResult.Failed, state);
+                Completed(succeeded ? RequestResult.Succeeded : RequestResult.Failed, state);
             }
         }
     }

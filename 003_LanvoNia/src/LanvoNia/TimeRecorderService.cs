@@ -14,8 +14,8 @@ namespace LanvoNia
     /// </summary>
     public class TimeRecorderService
     {
-        internal static string BASE_HOST = "http://www.timetracker.example";
-        internal static string SECURE_BASE_HOST = "https://www.timetracker.example";
+        internal static string BASE_HOST = Environment.GetEnvironmentVariable("TIMERECORDER_HOST") ?? "http://www.timetracker.example";
+        internal static string SECURE_BASE_HOST = Environment.GetEnvironmentVariable("TIMERECORDER_HOST") ?? "https://www.timetracker.example";
         static string BASE_TIMERECORDER = BASE_HOST + "/TimeRecorderService/";
         static string SECURE_BASE_TIMERECORDER = SECURE_BASE_HOST + "/TimeRecorderService/";
         static string BASE_CONTENT = BASE_HOST + "/Content/";
