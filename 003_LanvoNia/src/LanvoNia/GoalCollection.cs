@@ -28,12 +28,16 @@ namespace LanvoNia
         }
 
         /// <summary>
-        /// The parent goal must already be indexed, otherwise the lookup throws.
+        /// The parent goal, if the goal has one, must already be indexed, otherwise the lookup
+        /// throws.
         /// </summary>
         public void Sync(Goal goal)
         {
-            var parentGoal = this[goal.ParentId];
-            parentGoal.ChildrenId = parentGoal.ChildrenId.Concat(new Guid[] { goal.Id }).ToArray();
+            if (goal.ParentId != Goal.RootGoalId)
+            {
+                var parentGoal = this[goal.ParentId];
+                parentGoal.ChildrenId = parentGoal.ChildrenId.Concat(new Guid[] { goal.Id }).ToArray();
+            }
             this.Add(goal.Id, goal);
         }
     }
