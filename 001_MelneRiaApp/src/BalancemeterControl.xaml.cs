@@ -230,33 +230,33 @@ namespace MelneRiaApp
         }
 
         //Properties
-        public int WorkCategory
+        public string WorkCategory
         {
-            get { return (int)GetValue(WorkCategoryProperty); }
+            get { return (string)GetValue(WorkCategoryProperty); }
             set { SetValue(WorkCategoryProperty, value); }
         }
 
-        public int FamilyCategory
+        public string FamilyCategory
         {
-            get { return (int)GetValue(FamilyCategoryProperty); }
+            get { return (string)GetValue(FamilyCategoryProperty); }
             set { SetValue(FamilyCategoryProperty, value); }
         }
 
-        public int FriendsCategory
+        public string FriendsCategory
         {
-            get { return (int)GetValue(FriendsCategoryProperty); }
+            get { return (string)GetValue(FriendsCategoryProperty); }
             set { SetValue(FriendsCategoryProperty, value); }
         }
 
-        public int HealthCategory
+        public string HealthCategory
         {
-            get { return (int)GetValue(HealthCategoryProperty); }
+            get { return (string)GetValue(HealthCategoryProperty); }
             set { SetValue(HealthCategoryProperty, value); }
         }
 
-        public int SpiritCategory
+        public string SpiritCategory
         {
-            get { return (int)GetValue(SpiritCategoryProperty); }
+            get { return (string)GetValue(SpiritCategoryProperty); }
             set { SetValue(SpiritCategoryProperty, value); }
         }
 

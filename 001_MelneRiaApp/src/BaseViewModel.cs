@@ -48,7 +48,7 @@ namespace MelneRiaApp
             }
         }
         /// <summary>
-        /// Reports success only when the result equals RequestResult.Success.
+        /// Reports success only when the result equals RequestResult.Succeeded.
         /// </summary>
         protected void SaveDataComplete(RequestResult result, object state)
         {
@@ -58,12 +58,12 @@ namespace MelneRiaApp
                 {
                     this._page.Dispatcher.BeginInvoke(() =>
                     {
-                        this.SaveDataCompleted(result == RequestResult.Success, state);
+                        this.SaveDataCompleted(result == RequestResult.Succeeded, state);
                     });
                 }
                 else
                 {
-                    this.SaveDataCompleted(result == RequestResult.Success, state);
+                    this.SaveDataCompleted(result == RequestResult.Succeeded, state);
                 }
             }
         }

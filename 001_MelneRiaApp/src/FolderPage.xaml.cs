@@ -9,7 +9,6 @@ namespace MelneRiaApp
     using System.Windows.Media;
     using System.Windows.Media.Animation;
     using System.Windows.Navigation;
-    using MelneRiaApp.Resources;
     using LanvoNia;
     using Microsoft.Phone.Controls;
     using Microsoft.Phone.Shell;

@@ -371,7 +371,7 @@ namespace MelneRiaApp
         {
             // On success the request's state holds the updated Task; only the matching row's time
             // for today is refreshed.
-            if (result == RequestResult.Successfull)
+            if (result == RequestResult.Succeeded)
             {
                 var task = state as Task;
                 var taskId = task.Id.ToString();
@@ -396,7 +396,7 @@ namespace MelneRiaApp
         {
             // The matching row's completion flag is updated before the caller's handler runs, so
             // the handler sees the list already current.
-            if (result == RequestResult.Successfull)
+            if (result == RequestResult.Succeeded)
             {
                 var task = state as Task;
                 var taskId = task.Id.ToString();

@@ -23,10 +23,7 @@ namespace MelneRiaApp
 
         public ObservableCollection<ParentGoalViewModel> ParentGoals { get; private set; } // For ListPicker
         public Guid Id { get { return m_id; } set { if (m_id != value) { m_id = value; NotifyPropertyChanged("Id"); } } }
-        /// <summary>
-        /// Raises "Parent", not "ParentId", for this property.
-        /// </summary>
-        public Guid ParentId { get { return m_parentId; } set { if (m_parentId != value) { m_parentId = value; NotifyPropertyChanged("Parent"); } } }
+        public Guid ParentId { get { return m_parentId; } set { if (m_parentId != value) { m_parentId = value; NotifyPropertyChanged("ParentId"); } } }
         public Guid ParentFolderId { get { return m_parentFolderId; } set { if (m_parentFolderId != value) { m_parentFolderId = value; NotifyPropertyChanged("ParentFolderId"); } } }
         public string ParentFolderName { get { return m_parentFolderName; } set { if (m_parentFolderName != value) { m_parentFolderName = value; NotifyPropertyChanged("ParentFolderName"); } } }
         public string Title { get { return m_title; } set { if (m_title != value) { m_title = value; NotifyPropertyChanged("Title"); } } }

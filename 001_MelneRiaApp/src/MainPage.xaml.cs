@@ -16,8 +16,6 @@ using System.Windows.Media.Animation;
 using System.Threading;
 using Tomers.Phone.Controls;
 using ShakeGestures;
-using MelneRiaApp.Utility;
-using MelneRiaApp.ViewModels;
 
 namespace MelneRiaApp
 {
@@ -253,7 +251,7 @@ namespace MelneRiaApp
         /// </summary>
         private void OnSaveModifiedData(RequestResult result, object state)
         {
-            if (result == RequestResult.Success &&
+            if (result == RequestResult.Succeeded &&
                 System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable())
             {
                 Interlocked.Decrement(ref _syncCounter);

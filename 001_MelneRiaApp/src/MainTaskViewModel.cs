@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 
 using LanvoNia;
 using TimeRecorderSite.Models;
@@ -142,6 +143,28 @@ namespace MelneRiaApp
                     NotifyPropertyChanged("CategoryVisibility");
                     NotifyPropertyChanged("TaskVisibility");
                 }
+            }
+        }
+
+        /// <summary>
+        /// Visible for a folder header row, which has no task id.
+        /// </summary>
+        public Visibility CategoryVisibility
+        {
+            get
+            {
+                return String.IsNullOrEmpty(m_id) ? Visibility.Visible : Visibility.Collapsed;
+            }
+        }
+
+        /// <summary>
+        /// Visible for a task row; the opposite of CategoryVisibility.
+        /// </summary>
+        public Visibility TaskVisibility
+        {
+            get
+            {
+                return String.IsNullOrEmpty(m_id) ? Visibility.Collapsed : Visibility.Visible;
             }
         }
 

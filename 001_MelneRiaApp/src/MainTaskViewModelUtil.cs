@@ -263,22 +263,22 @@ namespace MelneRiaApp
             StringBuilder orderKey = new StringBuilder();
             switch ((AppSettings.TaskOrderByEnum)App.AppSettings.TaskOrderBy)
             {
-                case AppSettings.TaskOrderByEnum.Priority_StartDate:
+                case AppSettings.TaskOrderByEnum.PriorityStartDate:
                     orderKey.Append(t.Priority);
                     orderKey.Append('_');
                     orderKey.Append(ToString(t.StartDate));
                     break;
-                case AppSettings.TaskOrderByEnum.Priority_EndDate:
+                case AppSettings.TaskOrderByEnum.PriorityEndDate:
                     orderKey.Append(t.Priority);
                     orderKey.Append('_');
                     orderKey.Append(ToString(t.EndDate));
                     break;
-                case AppSettings.TaskOrderByEnum.StartDate_Priority:
+                case AppSettings.TaskOrderByEnum.StartDate:
                     orderKey.Append(ToString(t.StartDate));
                     orderKey.Append('_');
                     orderKey.Append(t.Priority);
                     break;
-                case AppSettings.TaskOrderByEnum.EndDate_Priority:
+                case AppSettings.TaskOrderByEnum.EndDate:
                 default:
                     orderKey.Append(ToString(t.EndDate));
                     orderKey.Append('_');

@@ -380,7 +380,7 @@ namespace MelneRiaApp
 
         private void OnUpdateTaskTimeSpentCompleted(RequestResult result, object state)
         {
-            if (result == RequestResult.OK)
+            if (result == RequestResult.Succeeded)
             {
                 // The completed request passes the updated Task as state; the string Id of a list
                 // item is compared with the task Guid written as text.
@@ -421,7 +421,7 @@ namespace MelneRiaApp
 
         private void OnUpdateTaskIsCompleted(RequestResult result, object state, Request.CompletedHandler handler)
         {
-            if (result == RequestResult.OK)
+            if (result == RequestResult.Succeeded)
             {
                 Task task = state as Task;
                 string id = task.Id.ToString();

@@ -1,7 +1,8 @@
 // A stand-in for the Windows Phone platform (Silverlight's System.Windows.Application and Deployment).
-// Application.Current is the app object; its Resources start with the phone theme resources the app
-// reads (dark theme, accent brush ...); LoadComponent builds a component's element tree from the XAML
-// embedded in its assembly (see Markup/XamlLoader.cs).
+// Application.Current is the app object (a plain one in a process that made none, as the agent's);
+// its Resources start with the phone theme resources the app reads (dark theme, accent brush ...);
+// LoadComponent builds a component's element tree from the XAML embedded in its assembly (see
+// Markup/XamlLoader.cs).
 
 using System;
 using System.Collections;
@@ -26,9 +27,20 @@ namespace System.Windows
 			m_resources = CreateThemeResources();
 		}
 
+		/// <summary>
+		/// The application object of this process; a process that made none (the background agent's)
+		/// gets a plain one, as the phone gives its agents.
+		/// </summary>
 		public static Application Current
 		{
-			get { return s_current; }
+			get
+			{
+				if (s_current == null)
+				{
+					new Application();
+				}
+				return s_current;
+			}
 		}
 
 		public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;

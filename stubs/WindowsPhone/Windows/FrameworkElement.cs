@@ -224,6 +224,14 @@ namespace System.Windows
 			get { return m_bindings; }
 		}
 
+		/// <summary>
+		/// Whether a binding sets the given property of this element.
+		/// </summary>
+		internal bool HasBinding(DependencyProperty dp)
+		{
+			return m_bindings != null && m_bindings.Exists(b => b.Target == this && b.TargetProperty == dp);
+		}
+
 		internal override void OnParentChanged()
 		{
 			if (!HasLocalValue(DataContextProperty))
@@ -243,7 +251,9 @@ namespace System.Windows
 		internal void OnInheritedDataContextChanged()
 		{
 			BindingExpression.RefreshAll(this);
-			foreach (UIElement child in new List<UIElement>(GetVisualChildren()))
+			List<UIElement> children = new List<UIElement>(GetVisualChildren());
+			children.AddRange(LogicalOnlyChildren);
+			foreach (UIElement child in children)
 			{
 				FrameworkElement fe = child as FrameworkElement;
 				if (fe != null && !fe.HasLocalValue(DataContextProperty))

@@ -10,7 +10,7 @@ namespace System.Windows
 	/// <summary>
 	/// Keyed resources (x:Key or x:Name in XAML). A missing key reads as null.
 	/// </summary>
-	public class ResourceDictionary : DependencyObject, IDictionary<object, object>, IDictionary
+	public class ResourceDictionary : DependencyObject, IDictionary<object, object>
 	{
 		private readonly Dictionary<object, object> m_items = new Dictionary<object, object>();
 
@@ -104,50 +104,6 @@ namespace System.Windows
 		{
 			return m_items.GetEnumerator();
 		}
-
-		#region IDictionary
-
-		bool IDictionary.IsFixedSize
-		{
-			get { return false; }
-		}
-
-		ICollection IDictionary.Keys
-		{
-			get { return m_items.Keys; }
-		}
-
-		ICollection IDictionary.Values
-		{
-			get { return m_items.Values; }
-		}
-
-		bool ICollection.IsSynchronized
-		{
-			get { return false; }
-		}
-
-		object ICollection.SyncRoot
-		{
-			get { return m_items; }
-		}
-
-		void ICollection.CopyTo(Array array, int index)
-		{
-			((ICollection)m_items).CopyTo(array, index);
-		}
-
-		void IDictionary.Remove(object key)
-		{
-			m_items.Remove(key);
-		}
-
-		IDictionaryEnumerator IDictionary.GetEnumerator()
-		{
-			return m_items.GetEnumerator();
-		}
-
-		#endregion
 	}
 
 	/// <summary>

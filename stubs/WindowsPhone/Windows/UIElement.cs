@@ -18,6 +18,8 @@ namespace System.Windows
 
 		private static readonly UIElement[] s_noChildren = new UIElement[0];
 
+		private List<UIElement> m_logicalChildren;
+
 		internal UIElement()
 		{
 		}
@@ -112,6 +114,29 @@ namespace System.Windows
 					RaiseLoadedTree();
 				}
 			});
+		}
+
+		/// <summary>
+		/// Hangs this element under an owner it is not shown in (a context menu): it takes the owner's
+		/// DataContext and its events bubble to the owner, but it is loaded on its own.
+		/// </summary>
+		internal void SetLogicalParent(UIElement owner)
+		{
+			VisualParent = owner;
+			if (owner.m_logicalChildren == null)
+			{
+				owner.m_logicalChildren = new List<UIElement>();
+			}
+			owner.m_logicalChildren.Add(this);
+			OnParentChanged();
+		}
+
+		/// <summary>
+		/// The elements hung under this one without being shown in it (see SetLogicalParent).
+		/// </summary>
+		internal IList<UIElement> LogicalOnlyChildren
+		{
+			get { return (IList<UIElement>)m_logicalChildren ?? s_noChildren; }
 		}
 
 		/// <summary>

@@ -180,18 +180,25 @@ namespace System.Windows.Controls.Primitives
 		/// </summary>
 		private void Coerce()
 		{
+			double old = Value;
 			double value = Math.Min(Math.Max(m_requested, m_minimum), m_maximum);
-			if (value != Value)
+			if (value != old)
 			{
-				m_coercing = true;
-				try
-				{
-					Value = value;
-				}
-				finally
-				{
-					m_coercing = false;
-				}
+				SetCoerced(value);
+				OnValueChanged(old, value);
+			}
+		}
+
+		private void SetCoerced(double value)
+		{
+			m_coercing = true;
+			try
+			{
+				Value = value;
+			}
+			finally
+			{
+				m_coercing = false;
 			}
 		}
 
@@ -207,25 +214,21 @@ namespace System.Windows.Controls.Primitives
 		private static void OnValuePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			RangeBase range = (RangeBase)d;
-			double value = (double)e.NewValue;
-			if (!range.m_coercing)
+			if (range.m_coercing)
 			{
-				range.m_requested = value;
-			}
-			if (!range.m_coercing && (value < range.m_minimum || value > range.m_maximum))
-			{
-				range.m_coercing = true;
-				try
-				{
-					range.Value = Math.Min(Math.Max(value, range.m_minimum), range.m_maximum);
-				}
-				finally
-				{
-					range.m_coercing = false;
-				}
 				return;
 			}
-			range.OnValueChanged((double)e.OldValue, range.Value);
+			double value = (double)e.NewValue;
+			range.m_requested = value;
+			double coerced = Math.Min(Math.Max(value, range.m_minimum), range.m_maximum);
+			if (coerced != value)
+			{
+				range.SetCoerced(coerced);
+			}
+			if ((double)e.OldValue != coerced)
+			{
+				range.OnValueChanged((double)e.OldValue, coerced);
+			}
 		}
 	}
 }

@@ -544,7 +544,8 @@ namespace System.Windows.Controls.Primitives
 
 		private void SelectFirstIfEmpty()
 		{
-			if (SelectsFirstItem && SelectedIndex < 0 && Items.Count > 0)
+			// as the toolkit: not while a binding is to give the selection
+			if (SelectsFirstItem && SelectedIndex < 0 && Items.Count > 0 && !HasBinding(SelectedIndexProperty) && !HasBinding(SelectedItemProperty))
 			{
 				SetQuietly(0, Items[0]);
 				UpdateContainers(-1, 0);

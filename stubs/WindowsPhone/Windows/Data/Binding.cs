@@ -69,6 +69,16 @@ namespace System.Windows.Data
 
 		public Binding ParentBinding { get; private set; }
 
+		internal DependencyObject Target
+		{
+			get { return m_target; }
+		}
+
+		internal DependencyProperty TargetProperty
+		{
+			get { return m_property; }
+		}
+
 		public object DataItem { get; private set; }
 
 		/// <summary>
@@ -244,6 +254,10 @@ namespace System.Windows.Data
 				}
 				m_hasSetTarget = true;
 			}
+			catch (ArgumentOutOfRangeException)
+			{
+				// as Silverlight: a value the target refuses (an index out of range) is a binding error, not a crash
+			}
 			finally
 			{
 				m_updating = false;
@@ -281,6 +295,10 @@ namespace System.Windows.Data
 			try
 			{
 				m_leafProperty.SetValue(m_leafObject, converted);
+			}
+			catch (TargetInvocationException)
+			{
+				// as Silverlight without ValidatesOnExceptions: the source refusing the value is ignored
 			}
 			finally
 			{

@@ -234,8 +234,9 @@ namespace System.Windows.Markup
 			{
 				return element.Value;
 			}
-			if (type.IsPrimitive || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid))
+			if (type.IsValueType || type == typeof(Uri))
 			{
+				// <sys:Double>1</sys:Double>, <Color x:Key="...">#FF1BA1E2</Color>
 				return XamlValues.FromString(element.Value.Trim(), type);
 			}
 			object instance;
@@ -272,7 +273,6 @@ namespace System.Windows.Markup
 			try
 			{
 				ApplyAttributes(instance, element, context);
-				List<object> content = new List<object>();
 				foreach (XNode node in element.Nodes())
 				{
 					XElement child = node as XElement;
@@ -284,8 +284,7 @@ namespace System.Windows.Markup
 						}
 						else
 						{
-							content.Add(Create(child, context));
-							AddContent(instance, content[content.Count - 1], child, context, false);
+							AddContent(instance, Create(child, context), child, context, false);
 						}
 					}
 					else
@@ -360,7 +359,7 @@ namespace System.Windows.Markup
 				}
 				return;
 			}
-			bool isCollection = typeof(IList).IsAssignableFrom(type) || (type != typeof(string) && type.GetMethod("Add", new Type[] { child == null ? typeof(object) : child.GetType() }) != null && typeof(IEnumerable).IsAssignableFrom(type));
+			bool isCollection = typeof(IList).IsAssignableFrom(type) || (type != typeof(string) && typeof(IEnumerable).IsAssignableFrom(type) && FindAddMethod(type, child) != null);
 			if (isCollection && !(child != null && type.IsInstanceOfType(child) && property.CanWrite))
 			{
 				object collection = property.GetValue(instance);
@@ -396,12 +395,25 @@ namespace System.Windows.Markup
 				list.Add(child);
 				return;
 			}
-			MethodInfo add = collection.GetType().GetMethods().FirstOrDefault(m => m.Name == "Add" && m.GetParameters().Length == 1 && (child == null || m.GetParameters()[0].ParameterType.IsInstanceOfType(child)));
+			MethodInfo add = FindAddMethod(collection.GetType(), child);
 			if (add == null)
 			{
 				throw new XamlParseException("Cannot add " + (child == null ? "null" : child.GetType().Name) + " to " + collection.GetType().Name);
 			}
 			add.Invoke(collection, new object[] { child });
+		}
+
+		/// <summary>
+		/// A one-argument Add of a collection type (or of its interfaces) that takes the child.
+		/// </summary>
+		private static MethodInfo FindAddMethod(Type type, object child)
+		{
+			IEnumerable<MethodInfo> methods = type.GetMethods();
+			if (type.IsInterface)
+			{
+				methods = methods.Concat(type.GetInterfaces().SelectMany(i => i.GetMethods()));
+			}
+			return methods.FirstOrDefault(m => m.Name == "Add" && m.GetParameters().Length == 1 && (child == null ? !m.GetParameters()[0].ParameterType.IsValueType : m.GetParameters()[0].ParameterType.IsInstanceOfType(child)));
 		}
 
 		/// <summary>
@@ -434,36 +446,28 @@ namespace System.Windows.Markup
 			string propertyName = local.Substring(dot + 1);
 			Type owner = ResolveType(XName.Get(ownerName, element.Name.NamespaceName), context);
 
-			List<KeyValuePair<object, XElement>> children = new List<KeyValuePair<object, XElement>>();
-			string text = null;
-			foreach (XNode node in element.Nodes())
-			{
-				XElement child = node as XElement;
-				if (child != null)
-				{
-					children.Add(new KeyValuePair<object, XElement>(Create(child, context), child));
-				}
-				else if (node is XText && !string.IsNullOrWhiteSpace(((XText)node).Value))
-				{
-					text = ((XText)node).Value.Trim();
-				}
-			}
-
+			string text = element.Nodes().OfType<XText>().Select(t => t.Value.Trim()).FirstOrDefault(t => t.Length > 0);
 			PropertyInfo property = owner.IsInstanceOfType(instance) ? FindProperty(instance.GetType(), propertyName) : null;
 			if (property != null)
 			{
-				if (text != null && children.Count == 0)
+				if (text != null && !element.HasElements)
 				{
 					property.SetValue(instance, XamlValues.FromString(text, property.PropertyType));
 					return;
 				}
-				foreach (KeyValuePair<object, XElement> child in children)
+				// one child at a time, so a resource can use the ones declared before it
+				foreach (XElement child in element.Elements())
 				{
-					SetOrAdd(instance, property, child.Key, child.Value, context);
+					SetOrAdd(instance, property, Create(child, context), child, context);
 				}
 				return;
 			}
 
+			List<KeyValuePair<object, XElement>> children = new List<KeyValuePair<object, XElement>>();
+			foreach (XElement child in element.Elements())
+			{
+				children.Add(new KeyValuePair<object, XElement>(Create(child, context), child));
+			}
 			MethodInfo getter = owner.GetMethod("Get" + propertyName, BindingFlags.Public | BindingFlags.Static);
 			MethodInfo setter = owner.GetMethod("Set" + propertyName, BindingFlags.Public | BindingFlags.Static);
 			if (getter != null && typeof(IList).IsAssignableFrom(getter.ReturnType) && (setter == null || children.Count != 1 || !setter.GetParameters()[1].ParameterType.IsInstanceOfType(children[0].Key)))

@@ -139,7 +139,9 @@ namespace System.Windows.Markup
 			}
 			if (type == typeof(DateTime))
 			{
-				return DateTime.Parse(text, CultureInfo.InvariantCulture);
+				// a date the app formatted itself (a picker's ValueString) reads back in the current culture
+				DateTime date;
+				return DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out date) ? date : DateTime.Parse(text, CultureInfo.InvariantCulture);
 			}
 			if (type == typeof(Guid))
 			{

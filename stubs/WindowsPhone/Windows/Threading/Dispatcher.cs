@@ -1,7 +1,8 @@
 // A stand-in for the Windows Phone platform (Silverlight's System.Windows.Threading).
 // One UI dispatcher: BeginInvoke queues work from any thread; the host runs the queue on its own
 // (UI) thread with RunPending / RunUntilIdle / RunFor. RunUntilIdle also waits for work still going
-// on in other threads: queued thread-pool items, busy pool threads and HTTP requests in flight.
+// on in other threads: queued thread-pool items, busy pool threads, HTTP requests in flight and
+// timers the app just started.
 
 using System;
 using System.Collections.Generic;
@@ -34,6 +35,16 @@ namespace System.Windows.Threading
 	{
 		private static readonly object s_createLock = new object();
 		private static Dispatcher s_current;
+
+		/// <summary>
+		/// How long RunUntilIdle waits for timers the app started (a progress indicator hidden 150 ms later ...).
+		/// </summary>
+		private static readonly TimeSpan TimerGrace = TimeSpan.FromSeconds(3);
+
+		/// <summary>
+		/// The number of timers that stay (the runtime's own, periodic ones); more means some are to fire.
+		/// </summary>
+		private static long s_timerBaseline = -1;
 
 		private readonly object m_lock = new object();
 		private readonly Queue<DispatcherOperation> m_queue = new Queue<DispatcherOperation>();
@@ -141,8 +152,9 @@ namespace System.Windows.Threading
 
 		/// <summary>
 		/// Stand-in for the host: runs the queue until the app is idle — nothing queued, no thread-pool work
-		/// queued or running and no HTTP request in flight, for a short settle time — or until the timeout.
-		/// Returns true when it became idle, false on timeout.
+		/// queued or running, no HTTP request in flight and no new timer still to fire, for a short settle
+		/// time — or until the timeout. Timers still pending after TimerGrace count as long-lived (a
+		/// periodic timer) and are not waited for again. Returns true when idle, false on timeout.
 		/// </summary>
 		public bool RunUntilIdle(TimeSpan timeout)
 		{
@@ -151,12 +163,22 @@ namespace System.Windows.Threading
 			TimeSpan settle = TimeSpan.FromMilliseconds(60);
 			while (true)
 			{
+				long timers = Timer.ActiveCount;
+				if (s_timerBaseline < 0 || timers < s_timerBaseline)
+				{
+					s_timerBaseline = timers;
+				}
 				if (RunPending() || IsBackgroundBusy())
 				{
 					lastActivity = DateTime.UtcNow;
 				}
-				else if (DateTime.UtcNow - lastActivity >= settle)
+				else if (timers <= s_timerBaseline && DateTime.UtcNow - lastActivity >= settle)
 				{
+					return true;
+				}
+				else if (timers > s_timerBaseline && DateTime.UtcNow - lastActivity >= TimerGrace)
+				{
+					s_timerBaseline = timers;
 					return true;
 				}
 				if (DateTime.UtcNow >= deadline)
