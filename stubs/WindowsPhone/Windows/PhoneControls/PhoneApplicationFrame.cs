@@ -95,6 +95,19 @@ namespace Microsoft.Phone.Controls
 			{
 				page.InternalOnBackKeyPress(e);
 			}
+			// An open notification box or list takes the press and closes, as on the phone.
+			if (Tomers.Phone.Controls.NotificationBox.Current != null || Tomers.Phone.Controls.NotificationList.Current != null)
+			{
+				if (Tomers.Phone.Controls.NotificationBox.Current != null)
+				{
+					Tomers.Phone.Controls.NotificationBox.Current.Close();
+				}
+				if (Tomers.Phone.Controls.NotificationList.Current != null)
+				{
+					Tomers.Phone.Controls.NotificationList.Current.Close();
+				}
+				return true;
+			}
 			if (e.Cancel)
 			{
 				return true;

@@ -161,14 +161,18 @@ namespace System.Windows.Threading
 			DateTime deadline = DateTime.UtcNow + timeout;
 			DateTime lastActivity = DateTime.UtcNow;
 			TimeSpan settle = TimeSpan.FromMilliseconds(60);
+			// Threads already busy when the wait starts (a test runner's, a server's in the same
+			// process) are not the app's.
+			int busyBaseline = BusyThreads();
 			while (true)
 			{
+				busyBaseline = Math.Min(busyBaseline, BusyThreads());
 				long timers = Timer.ActiveCount;
 				if (s_timerBaseline < 0 || timers < s_timerBaseline)
 				{
 					s_timerBaseline = timers;
 				}
-				if (RunPending() || IsBackgroundBusy())
+				if (RunPending() || IsBackgroundBusy(busyBaseline))
 				{
 					lastActivity = DateTime.UtcNow;
 				}
@@ -207,12 +211,13 @@ namespace System.Windows.Threading
 			}
 		}
 
-		private static bool IsBackgroundBusy()
+		private static bool IsBackgroundBusy(int busyBaseline)
 		{
-			if (ThreadPool.PendingWorkItemCount > 0 || HttpActivity.InFlight > 0)
-			{
-				return true;
-			}
+			return ThreadPool.PendingWorkItemCount > 0 || HttpActivity.InFlight > 0 || BusyThreads() > busyBaseline;
+		}
+
+		private static int BusyThreads()
+		{
 			int available, availableIo, max, maxIo;
 			ThreadPool.GetAvailableThreads(out available, out availableIo);
 			ThreadPool.GetMaxThreads(out max, out maxIo);
@@ -221,7 +226,7 @@ namespace System.Windows.Threading
 			{
 				busy--;
 			}
-			return busy > 0;
+			return busy;
 		}
 
 		private static void Invoke(DispatcherOperation operation)
