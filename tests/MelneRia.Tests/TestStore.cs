@@ -1,6 +1,7 @@
 using System;
 using System.IO.IsolatedStorage;
 using LanvoNia;
+using MelneRia.Host;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -29,6 +30,28 @@ namespace MelneRia.Tests
             for (int i = 0; i < 5; i++)
                 root.Children[i] = new Folder(Folder.SystemFolderId[i], Folder.RootFolderId, names[i], false, null, null);
             return root;
+        }
+
+        /// <summary>
+        /// A phone on which a new user has signed up and sees the MainPage.
+        /// </summary>
+        public static PhoneHost SignedUp(out string userName)
+        {
+            userName = "u" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            string screen;
+            PhoneHost phone = PhoneHost.Start(out screen);
+            screen = phone.Do("tap SignUpButton", "type UserNameTextBox " + userName, "type EmailTextBox " + userName + "@example.com",
+                "type PasswordTextBox1 secret1", "type PasswordTextBox2 secret1", "tap SignUpButton");
+            Assert.StartsWith("== /MainPage.xaml ==", Last(screen));
+            return phone;
+        }
+
+        /// <summary>
+        /// The last screen of what a phone showed.
+        /// </summary>
+        public static string Last(string shown)
+        {
+            return shown.Substring(shown.LastIndexOf("== /", StringComparison.Ordinal));
         }
 
         public static Task NewTask(string subject, Guid folderId, Guid id = default(Guid))
