@@ -71,7 +71,9 @@ namespace MelneRia.Host
 			string screen;
 			PhoneHost host = Start(out screen, Console.Out, Console.ReadLine);
 			string line;
-			while (!host.HasEnded && (line = Console.ReadLine()) != null)
+			// After the app has ended the phone still takes its own commands (reminders, tiles,
+			// agent), until quit or the end of the input.
+			while ((line = Console.ReadLine()) != null)
 			{
 				if (line.Trim() == "quit")
 				{
