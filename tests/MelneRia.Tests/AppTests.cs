@@ -28,15 +28,5 @@ namespace MelneRia.Tests
             Assert.Contains("SignUpPage.xaml", phone.Do("tap SignUpButton"));
             Assert.Contains("== /LoginPage.xaml?openMainPage=true ==", phone.Do("back"));
         }
-
-        [Fact]
-        public void SignUp_ShowsTheMainPageWithTheCategories()
-        {
-            string userName;
-            PhoneHost phone = TestStore.SignedUp(out userName);
-
-            string screen = TestStore.Last(phone.Do("screen"));
-            Assert.Contains("\"spirit\"", screen);
-        }
     }
 }

@@ -6,11 +6,13 @@ namespace LanvoNia
     public static class TimeRecorderServiceUtil
     {
         /// <summary>
-        /// True only for a WebException whose response is HTTP 404.
+        /// True for a WebException whose response is HTTP 404, and for one that reached no service
+        /// (no response at all, or 503 Service Unavailable), which the phone reports as NotFound too.
         /// </summary>
         public static bool IsHttpNotFound(Exception e)
         {
-            return IsStatusCode(e, HttpStatusCode.NotFound);
+            WebException w = e as WebException;
+            return IsStatusCode(e, HttpStatusCode.NotFound) || IsStatusCode(e, HttpStatusCode.ServiceUnavailable) || (w != null && w.Response == null);
         }
 
         static bool IsStatusCode(Exception e, HttpStatusCode statusCode)

@@ -46,6 +46,11 @@ namespace System.Windows.Threading
 		/// </summary>
 		private static long s_timerBaseline = -1;
 
+		/// <summary>
+		/// The busy pool threads that were not the app's when it was last idle; -1 when not known.
+		/// </summary>
+		private static int s_busyBaseline = -1;
+
 		private readonly object m_lock = new object();
 		private readonly Queue<DispatcherOperation> m_queue = new Queue<DispatcherOperation>();
 		private readonly AutoResetEvent m_signal = new AutoResetEvent(false);
@@ -162,8 +167,9 @@ namespace System.Windows.Threading
 			DateTime lastActivity = DateTime.UtcNow;
 			TimeSpan settle = TimeSpan.FromMilliseconds(60);
 			// Threads already busy when the wait starts (a test runner's, a server's in the same
-			// process) are not the app's.
-			int busyBaseline = BusyThreads();
+			// process) are not the app's; but a server in the same process may already be busy with
+			// the app's requests, so no more are counted out than when the app was last idle.
+			int busyBaseline = s_busyBaseline < 0 ? BusyThreads() : Math.Min(s_busyBaseline, BusyThreads());
 			while (true)
 			{
 				busyBaseline = Math.Min(busyBaseline, BusyThreads());
@@ -178,15 +184,18 @@ namespace System.Windows.Threading
 				}
 				else if (timers <= s_timerBaseline && DateTime.UtcNow - lastActivity >= settle)
 				{
+					s_busyBaseline = busyBaseline;
 					return true;
 				}
 				else if (timers > s_timerBaseline && DateTime.UtcNow - lastActivity >= TimerGrace)
 				{
 					s_timerBaseline = timers;
+					s_busyBaseline = busyBaseline;
 					return true;
 				}
 				if (DateTime.UtcNow >= deadline)
 				{
+					s_busyBaseline = -1;
 					return false;
 				}
 				m_signal.WaitOne(10);
