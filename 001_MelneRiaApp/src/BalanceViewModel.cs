@@ -437,8 +437,10 @@ namespace MelneRiaApp
         {
             Balance balance = new Balance(this.WorkPosition, this.FamilyPosition, this.FriendsPosition, this.HealthPosition, this.SpiritPosition);
             // Uses the always-success callback, so the page goes back even when the update fails.
+            // Saved locally, then sent to the service at once: the sync's replay of local changes
+            // (ModifiedRequest) carries no balance.
             BalanceRequest request = new BalanceRequest(this.SaveDataCompleteSuccessfully, App.AppSettings.Ticket, App.AppData);           
-            request.Update(balance, false);
+            request.Update(balance);
         }
 
         /// <summary>

@@ -116,6 +116,8 @@ namespace MelneRia.Host
 						((PasswordBox)box).Password = rest ?? string.Empty;
 					else
 						((TextBox)box).Text = rest ?? string.Empty;
+					// The keyboard's last key comes up, as after each key typed on the phone.
+					box.RaiseKeyUp(System.Windows.Input.Key.Unknown);
 					break;
 				case "tap":
 					FrameworkElement target = Find(name);
@@ -175,8 +177,8 @@ namespace MelneRia.Host
 					foreach (ShellTile tile in ShellTile.ActiveTiles)
 					{
 						StandardTileData data = tile.CurrentData;
-						Print(string.Format("tile {0}: title \"{1}\", count {2}, back title \"{3}\", back \"{4}\"",
-							tile.NavigationUri, data.Title, data.Count, data.BackTitle, data.BackContent));
+						Print(string.Format("tile {0}: title \"{1}\", count {2}, back title \"{3}\", back \"{4}\", background {5}",
+							tile.NavigationUri, data.Title, data.Count, data.BackTitle, data.BackContent, data.BackgroundImage));
 					}
 					break;
 				case "reminders":
@@ -388,6 +390,8 @@ namespace MelneRia.Host
 				return "list";
 			if (element is Microsoft.Phone.Controls.WebBrowser)
 				return "browser " + ((Microsoft.Phone.Controls.WebBrowser)element).Source;
+			if (element is Border && element.Parent is Canvas)
+				return "mark at top " + Canvas.GetTop(element).ToString(CultureInfo.InvariantCulture);
 			return null;
 		}
 

@@ -601,6 +601,12 @@ namespace System.Windows.Markup
 				MarkupExtension extension = MarkupExtension.Parse(attribute.Value);
 				if (extension.Name == "Binding")
 				{
+					// e.g. Canvas.Top="{Binding ...}": bound through the owner's attached property.
+					FieldInfo field = owner.GetField(propertyName + "Property", BindingFlags.Public | BindingFlags.Static);
+					if (field != null && instance is DependencyObject)
+					{
+						BindingExpression.Attach((DependencyObject)instance, (DependencyProperty)field.GetValue(null), null, CreateBinding(extension, context), instance as FrameworkElement ?? NearestElement(context));
+					}
 					return;
 				}
 				value = EvaluateSimpleExtension(extension, context);
