@@ -50,6 +50,7 @@ namespace System.Windows.Threading
 		private readonly Queue<DispatcherOperation> m_queue = new Queue<DispatcherOperation>();
 		private readonly AutoResetEvent m_signal = new AutoResetEvent(false);
 		private Thread m_thread;
+		private int m_idleBusy = -1;
 
 		private Dispatcher()
 		{
@@ -162,8 +163,9 @@ namespace System.Windows.Threading
 			DateTime lastActivity = DateTime.UtcNow;
 			TimeSpan settle = TimeSpan.FromMilliseconds(60);
 			// Threads already busy when the wait starts (a test runner's, a server's in the same
-			// process) are not the app's.
-			int busyBaseline = BusyThreads();
+			// process) are not the app's; but those the command just set to work (a request being
+			// sent) are, so no more are left out than were busy when the app was last idle.
+			int busyBaseline = m_idleBusy >= 0 ? Math.Min(m_idleBusy, BusyThreads()) : BusyThreads();
 			while (true)
 			{
 				busyBaseline = Math.Min(busyBaseline, BusyThreads());
@@ -178,11 +180,13 @@ namespace System.Windows.Threading
 				}
 				else if (timers <= s_timerBaseline && DateTime.UtcNow - lastActivity >= settle)
 				{
+					m_idleBusy = busyBaseline;
 					return true;
 				}
 				else if (timers > s_timerBaseline && DateTime.UtcNow - lastActivity >= TimerGrace)
 				{
 					s_timerBaseline = timers;
+					m_idleBusy = busyBaseline;
 					return true;
 				}
 				if (DateTime.UtcNow >= deadline)
