@@ -48,6 +48,11 @@ namespace MelneRiaApp
 					// The indicator is shown only if a sync actually started; OnLoadData hides it.
 					ShowNetworkProgress();
 				}
+				else
+				{
+					// No sync was started, so the data is loaded already.
+					OnLoadData(true);
+				}
 				SetAutoWidth(FolderListBox, false, 6);
 				if (CanRestorePageState())
 				{

@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 
 namespace MelneRiaApp
 {
@@ -26,6 +27,7 @@ namespace MelneRiaApp
                 {
                     m_id = value;
                     NotifyPropertyChanged("Id");
+                    NotifyPropertyChanged("FolderVisibility");
                 }
             }
         }
@@ -42,7 +44,30 @@ namespace MelneRiaApp
                 {
                     m_categoryId = value;
                     NotifyPropertyChanged("CategoryId");
+                    NotifyPropertyChanged("CategoryVisibility");
                 }
+            }
+        }
+
+        /// <summary>
+        /// Visible for a category header row.
+        /// </summary>
+        public Visibility CategoryVisibility
+        {
+            get
+            {
+                return String.IsNullOrEmpty(m_categoryId) ? Visibility.Collapsed : Visibility.Visible;
+            }
+        }
+
+        /// <summary>
+        /// Visible for a folder row, unless a filter hid it by putting "_" in front of its Id.
+        /// </summary>
+        public Visibility FolderVisibility
+        {
+            get
+            {
+                return String.IsNullOrEmpty(m_id) || m_id.StartsWith("_") ? Visibility.Collapsed : Visibility.Visible;
             }
         }
 

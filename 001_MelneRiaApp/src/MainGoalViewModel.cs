@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 using LanvoNia;
 
@@ -23,11 +24,14 @@ namespace MelneRiaApp
 
         public string Folder { get { return m_folder; } set { if (m_folder != value) { m_folder = value; NotifyPropertyChanged("Folder"); } } }
         public Guid FolderId { get { return m_folderId; } set { if (m_folderId != value) { m_folderId = value; NotifyPropertyChanged("FolderId"); } } }
-        public string CategoryId { get { return m_categoryId; } set { if (m_categoryId != value) { m_categoryId = value; NotifyPropertyChanged("CategoryId"); } } }
-        public string Id { get { return m_id; } set { if (m_id != value) { m_id = value; NotifyPropertyChanged("Id"); } } }
+        public string CategoryId { get { return m_categoryId; } set { if (m_categoryId != value) { m_categoryId = value; NotifyPropertyChanged("CategoryId"); NotifyPropertyChanged("CategoryVisibility"); } } }
+        public string Id { get { return m_id; } set { if (m_id != value) { m_id = value; NotifyPropertyChanged("Id"); NotifyPropertyChanged("GoalVisibility"); } } }
         public int Level { get { return m_level; } set { if (m_level != value) { m_level = value; NotifyPropertyChanged("Level"); } } }
         public string Title { get { return m_title; } set { if (m_title != value) { m_title = value; NotifyPropertyChanged("Title"); } } }
         public DateTime IsLocal { get { return m_isLocal; } set { if (m_isLocal != value) { m_isLocal = value; NotifyPropertyChanged("IsLocal"); } } }
+        // Visible for a folder header row; a goal row shows unless a filter put "_" in front of its Id.
+        public Visibility CategoryVisibility { get { return string.IsNullOrEmpty(m_categoryId) ? Visibility.Collapsed : Visibility.Visible; } }
+        public Visibility GoalVisibility { get { return string.IsNullOrEmpty(m_id) || m_id.StartsWith("_") ? Visibility.Collapsed : Visibility.Visible; } }
     }
 
     public static class MainGoalViewModelUtil

@@ -106,6 +106,7 @@ namespace MelneRiaApp
                 {
                     m_id = value;
                     NotifyPropertyChanged("Id");
+                    NotifyPropertyChanged("TaskVisibility");
                 }
             }
         }
@@ -158,13 +159,13 @@ namespace MelneRiaApp
         }
 
         /// <summary>
-        /// Visible for a task row; the opposite of CategoryVisibility.
+        /// Visible for a task row, unless a filter hid it by putting "_" in front of its Id.
         /// </summary>
         public Visibility TaskVisibility
         {
             get
             {
-                return String.IsNullOrEmpty(m_id) ? Visibility.Collapsed : Visibility.Visible;
+                return String.IsNullOrEmpty(m_id) || m_id.StartsWith("_") ? Visibility.Collapsed : Visibility.Visible;
             }
         }
 

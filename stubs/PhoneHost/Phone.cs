@@ -116,6 +116,8 @@ namespace MelneRia.Host
 						((PasswordBox)box).Password = rest ?? string.Empty;
 					else
 						((TextBox)box).Text = rest ?? string.Empty;
+					// the last key typed raises KeyUp, as on the phone's keyboard
+					box.RaiseKeyUp(System.Windows.Input.Key.Unknown);
 					break;
 				case "tap":
 					FrameworkElement target = Find(name);

@@ -15,9 +15,10 @@ namespace LanvoNia
         public static readonly DateTime MinValue = DateTime.SpecifyKind(DateTime.MinValue, DateTimeKind.Utc);
 
         /// <summary>
-        /// "Open-ended" or "no next occurrence". Kept as UTC for the same reason as MinValue.
+        /// "Open-ended" or "no next occurrence". Kept as UTC for the same reason as MinValue, and
+        /// in whole milliseconds, as JSON keeps it, so that it reads back equal.
         /// </summary>
-        public static readonly DateTime MaxValue = DateTime.SpecifyKind(DateTime.MaxValue, DateTimeKind.Utc);
+        public static readonly DateTime MaxValue = new DateTime(9999, 12, 31, 23, 59, 59, 999, DateTimeKind.Utc);
 
         #endregion
 
