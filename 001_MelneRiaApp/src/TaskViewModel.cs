@@ -335,6 +335,13 @@ namespace MelneRiaApp
                 {
                     m_recurrence = value;
                     NotifyPropertyChanged("Recurrence");
+                    // The recurrence editors bind to the values worked out from it.
+                    foreach (string name in new[] { "RecurrenceDay", "RecurrenceWeek", "RecurrenceMonth", "RecurrenceYear",
+                        "RecurrenceSunday", "RecurrenceMonday", "RecurrenceTuesday", "RecurrenceWednesday",
+                        "RecurrenceThursday", "RecurrenceFriday", "RecurrenceSaturday" })
+                    {
+                        NotifyPropertyChanged(name);
+                    }
                 }
             }
         }

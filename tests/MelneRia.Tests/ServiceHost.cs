@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Microsoft.AspNetCore.Builder;
@@ -28,6 +29,11 @@ namespace MelneRia.Tests
         /// </summary>
         public static bool IsDown { get; set; }
 
+        /// <summary>
+        /// Every call that reached the service, as "METHOD /path", in order.
+        /// </summary>
+        public static readonly ConcurrentQueue<string> Calls = new ConcurrentQueue<string>();
+
         [ModuleInitializer]
         internal static void StartFirst()
         {
@@ -39,6 +45,7 @@ namespace MelneRia.Tests
             WebApplication app = TimeRecorderSite.Program.Create("--urls", "http://127.0.0.1:0");
             app.Use((context, next) =>
             {
+                Calls.Enqueue(context.Request.Method + " " + context.Request.Path);
                 if (!IsDown)
                     return next(context);
                 context.Response.StatusCode = StatusCodes.Status503ServiceUnavailable;

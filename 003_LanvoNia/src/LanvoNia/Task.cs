@@ -175,7 +175,7 @@ namespace LanvoNia
         {
             get
             {
-                return !IsCompleted && ReminderDateTime > DateTimeEx.MinValue && ReminderDateTime < DateTimeEx.MaxValue &&
+                return !IsCompleted && !IsDeleted && ReminderDateTime > DateTimeEx.MinValue && ReminderDateTime < DateTimeEx.MaxValue &&
                     ReminderDateTime.ToUniversalTime() > DateTime.UtcNow;
             }
         }
