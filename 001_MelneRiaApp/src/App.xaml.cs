@@ -11,7 +11,6 @@ using Microsoft.Phone.Scheduler;
 using Microsoft.Phone.Shell;
 using LanvoNia;
 using System.IO.IsolatedStorage;
-using Microsoft.Phone.Info;
 using Microsoft.Phone.Marketplace;
 
 namespace MelneRiaApp

@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
-using Microsoft.Phone.Notification;
 using Microsoft.Phone.Shell;
-using System.Windows.Resources;
 using System.Windows.Media.Animation;
 using LanvoNia;
 

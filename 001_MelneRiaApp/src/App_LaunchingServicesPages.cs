@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
-using System.Windows.Resources;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;

@@ -9,7 +9,6 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Tasks;
 using Microsoft.Phone.Shell;
 using System.Windows.Input;
-using System.Windows.Resources;
 
 using LanvoNia;
 

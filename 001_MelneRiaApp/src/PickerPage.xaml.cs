@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using System.Windows.Threading;
-using System.Windows.Resources;
 using LanvoNia;
 
 namespace MelneRiaApp

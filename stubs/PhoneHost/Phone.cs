@@ -340,6 +340,9 @@ namespace MelneRia.Host
 				sb.AppendLine(Quote(((TextBlock)node).Text));
 			if (value != null)
 				sb.AppendLine(string.Format("{0}: {1}{2}", named.Name, value, named is Control && !((Control)named).IsEnabled ? " (disabled)" : string.Empty));
+			// A named button's text is already shown with its name.
+			if (value != null && node is ButtonBase && ((ButtonBase)node).Content is string)
+				return;
 
 			ItemsControl list = node as ItemsControl;
 			if (list != null && !(list is Pivot) && !(list is ListPicker))

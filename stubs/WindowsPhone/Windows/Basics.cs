@@ -292,33 +292,3 @@ namespace System.Windows
 		public bool Handled { get; set; }
 	}
 }
-
-namespace System.Windows.Ink
-{
-	/// <summary>
-	/// Only so that `using System.Windows.Ink;` compiles; no type of this namespace is used.
-	/// </summary>
-	internal static class NamespaceStandIn
-	{
-	}
-}
-
-namespace System.Windows.Documents
-{
-	/// <summary>
-	/// Only so that `using System.Windows.Documents;` compiles; no type of this namespace is used.
-	/// </summary>
-	internal static class NamespaceStandIn
-	{
-	}
-}
-
-namespace System.Windows.Resources
-{
-	/// <summary>
-	/// Only so that `using System.Windows.Resources;` compiles; no type of this namespace is used.
-	/// </summary>
-	internal static class NamespaceStandIn
-	{
-	}
-}
