@@ -54,10 +54,7 @@ namespace MelneRia.Tests
         /// </summary>
         private static void Post(string userName, TodayTasks todayTasks, params Task[] tasks)
         {
-            var ticket = new System.Threading.Tasks.TaskCompletionSource<string>();
-            TimeRecorderService login = new TimeRecorderService();
-            login.LoginCompleted += (value, e) => ticket.TrySetResult(value);
-            login.LoginAsync(userName, "secret1");
+            string ticket = TestStore.Login(userName);
             foreach (object item in tasks.Length > 0 ? tasks : new object[] { todayTasks })
             {
                 var done = new System.Threading.Tasks.TaskCompletionSource<bool>();
@@ -65,9 +62,9 @@ namespace MelneRia.Tests
                 service.UpdateTaskCompleted += (succeeded, e) => done.TrySetResult(succeeded);
                 service.UpdateTodayTasksCompleted += (succeeded, e) => done.TrySetResult(succeeded);
                 if (item is Task)
-                    service.CreateTaskAsync(ticket.Task.Result, (Task)item);
+                    service.CreateTaskAsync(ticket, (Task)item);
                 else
-                    service.CreateTodayTasksAsync(ticket.Task.Result, (TodayTasks)item);
+                    service.CreateTodayTasksAsync(ticket, (TodayTasks)item);
                 Assert.True(done.Task.Wait(TimeSpan.FromSeconds(10)) && done.Task.Result);
             }
         }

@@ -101,27 +101,6 @@ namespace MelneRia.Tests
         }
 
         /// <summary>
-        /// Starts a call to the service and waits for the value its callback hands over.
-        /// </summary>
-        private static T Wait<T>(Action<Action<T>> start)
-        {
-            var answer = new System.Threading.Tasks.TaskCompletionSource<T>();
-            start(value => answer.TrySetResult(value));
-            Assert.True(answer.Task.Wait(TimeSpan.FromSeconds(10)), "no answer");
-            return answer.Task.Result;
-        }
-
-        private static string Login(string userName)
-        {
-            return Wait<string>(set =>
-            {
-                TimeRecorderService service = new TimeRecorderService();
-                service.LoginCompleted += (ticket, e) => set(ticket);
-                service.LoginAsync(userName, "secret1");
-            });
-        }
-
-        /// <summary>
         /// Another client of the user creates a task on the service: due yesterday, so overdue,
         /// with a reminder in two hours.
         /// </summary>
@@ -135,7 +114,7 @@ namespace MelneRia.Tests
                 EndDate = DateTime.UtcNow.Date.AddDays(-1),
                 ReminderDateTime = DateTime.UtcNow.AddHours(2)
             };
-            Assert.True(Wait<bool>(set =>
+            Assert.True(TestStore.Wait<bool>(set =>
             {
                 TimeRecorderService service = new TimeRecorderService();
                 service.UpdateTaskCompleted += (succeeded, e) => set(succeeded);
@@ -148,7 +127,7 @@ namespace MelneRia.Tests
         /// </summary>
         private static string[] Subjects(string ticket)
         {
-            return Wait<string[]>(set =>
+            return TestStore.Wait<string[]>(set =>
             {
                 TimeRecorderService service = new TimeRecorderService();
                 service.SyncTasksCompleted += (result, e) => set(result.Tasks.Select(task => task.Subject).ToArray());
@@ -179,7 +158,7 @@ namespace MelneRia.Tests
                 ServiceHost.IsDown = true;
                 phone.NewTask("written offline");
                 ServiceHost.IsDown = false;
-                string ticket = Login(userName);
+                string ticket = TestStore.Login(userName);
                 CreateTask(ticket, "from the web");
 
                 Assert.Contains("agent: completed", phone.Do("deactivate", "agent"));
@@ -198,7 +177,7 @@ namespace MelneRia.Tests
         {
             using (ConsolePhone phone = new ConsolePhone())
             {
-                string ticket = Login(phone.SignUp());
+                string ticket = TestStore.Login(phone.SignUp());
                 ServiceHost.IsDown = true;
                 for (int i = 1; i <= 7; i++)
                     phone.NewTask("edit " + i);
@@ -216,7 +195,7 @@ namespace MelneRia.Tests
         {
             using (ConsolePhone phone = new ConsolePhone())
             {
-                string ticket = Login(phone.SignUp());
+                string ticket = TestStore.Login(phone.SignUp());
                 CreateTask(ticket, "first from the web");
 
                 Assert.DoesNotContain("first from the web |", TestStore.Last(phone.Do("deactivate", "agent", "activate", "select MainPivot 1")));

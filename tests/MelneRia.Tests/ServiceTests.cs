@@ -23,25 +23,14 @@ namespace MelneRia.Tests
 
         #region Helpers
 
-        /// <summary>
-        /// Starts a call and waits for the value its callback hands over.
-        /// </summary>
-        private static T Wait<T>(Action<Action<T>> start)
-        {
-            var answer = new System.Threading.Tasks.TaskCompletionSource<T>();
-            start(value => answer.TrySetResult(value));
-            Assert.True(answer.Task.Wait(TimeSpan.FromSeconds(10)), "no answer");
-            return answer.Task.Result;
-        }
-
         private static RequestResult Send(Action<Request.CompletedHandler> start)
         {
-            return Wait<RequestResult>(set => start((result, state) => set(result)));
+            return TestStore.Wait<RequestResult>(set => start((result, state) => set(result)));
         }
 
         private static int SignUp(string userName, string email)
         {
-            return Wait<int>(set =>
+            return TestStore.Wait<int>(set =>
             {
                 TimeRecorderService service = new TimeRecorderService();
                 service.SignUpCompleted += (result, e) => set(result);
@@ -51,7 +40,7 @@ namespace MelneRia.Tests
 
         private static Tuple<string, Exception> Login(string userName, string password)
         {
-            return Wait<Tuple<string, Exception>>(set =>
+            return TestStore.Wait<Tuple<string, Exception>>(set =>
             {
                 TimeRecorderService service = new TimeRecorderService();
                 service.LoginCompleted += (ticket, e) => set(Tuple.Create(ticket, e));
@@ -110,7 +99,7 @@ namespace MelneRia.Tests
             public void Sync()
             {
                 Data.InvalidateData(true);
-                long[] times = Wait<long[]>(set =>
+                long[] times = TestStore.Wait<long[]>(set =>
                 {
                     AppData.SyncDataCompletedHandler handler = null;
                     handler = (succeeded, foldersSyncTime, tasksSyncTime) =>
@@ -159,7 +148,7 @@ namespace MelneRia.Tests
         [Fact]
         public void SyncFolders_WithAnUnknownTicketFails()
         {
-            Tuple<SyncFoldersResult, Exception> answer = Wait<Tuple<SyncFoldersResult, Exception>>(set =>
+            Tuple<SyncFoldersResult, Exception> answer = TestStore.Wait<Tuple<SyncFoldersResult, Exception>>(set =>
             {
                 TimeRecorderService service = new TimeRecorderService();
                 service.SyncFoldersCompleted += (result, e) => set(Tuple.Create(result, e));
@@ -216,13 +205,13 @@ namespace MelneRia.Tests
 
             Assert.Equal(RequestResult.Succeeded, Send(done => new TaskRequest(done, ticket, other.Data).Create(task)));
             // Later time and the completion, as TaskRequest sends them for a task on the service.
-            Assert.True(Wait<bool>(set =>
+            Assert.True(TestStore.Wait<bool>(set =>
             {
                 TimeRecorderService service = new TimeRecorderService();
                 service.UpdateTaskCompleted += (succeeded, e) => set(succeeded);
                 service.UpdateTaskTimeSpentAsync(ticket, task.Id, DateTime.Today, 120, 120);
             }));
-            Assert.True(Wait<bool>(set =>
+            Assert.True(TestStore.Wait<bool>(set =>
             {
                 TimeRecorderService service = new TimeRecorderService();
                 service.UpdateTaskCompleted += (succeeded, e) => set(succeeded);
@@ -245,7 +234,7 @@ namespace MelneRia.Tests
             Send(done => new TaskRequest(done, ticket, phone.Data).Create(work));
             Send(done => new TaskRequest(done, ticket, phone.Data).Create(family));
 
-            Task[] tasks = Wait<Task[]>(set => new TaskRequest(loaded => set(loaded), ticket, phone.Data).LoadAsync(Folder.WorkFolderId));
+            Task[] tasks = TestStore.Wait<Task[]>(set => new TaskRequest(loaded => set(loaded), ticket, phone.Data).LoadAsync(Folder.WorkFolderId));
 
             Assert.Equal(new[] { work.Id }, tasks.Select(item => item.Id));
         }

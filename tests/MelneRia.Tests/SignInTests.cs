@@ -37,19 +37,7 @@ namespace MelneRia.Tests
         /// </summary>
         private static T Call<T>(Action<TimeRecorderService, Action<T>> start)
         {
-            var answer = new System.Threading.Tasks.TaskCompletionSource<T>();
-            start(new TimeRecorderService(), value => answer.TrySetResult(value));
-            Assert.True(answer.Task.Wait(TimeSpan.FromSeconds(10)), "no answer");
-            return answer.Task.Result;
-        }
-
-        private static string Login(string userName)
-        {
-            return Call<string>((service, set) =>
-            {
-                service.LoginCompleted += (ticket, e) => set(ticket);
-                service.LoginAsync(userName, "secret1");
-            });
+            return TestStore.Wait<T>(set => start(new TimeRecorderService(), set));
         }
 
         /// <summary>
@@ -184,7 +172,7 @@ namespace MelneRia.Tests
         {
             string userName;
             PhoneHost phone = TestStore.SignedUp(out userName);
-            string ticket = Login(userName);
+            string ticket = TestStore.Login(userName);
             SendTodayTask(ticket, "write report");
             Folder folder = new Folder(Guid.NewGuid(), Folder.FamilyFolderId, "garden", true, null, null);
             Folder health = new Folder(Folder.HealthFolderId, Folder.RootFolderId, "Fitness", false, null, null);
@@ -212,7 +200,7 @@ namespace MelneRia.Tests
         {
             string userName;
             PhoneHost phone = TestStore.SignedUp(out userName);
-            string ticket = Login(userName);
+            string ticket = TestStore.Login(userName);
             Task task = SendTodayTask(ticket, "write report");
             Assert.Contains("write report", TestStore.Last(phone.Do("appbar Sync")));
 
@@ -228,7 +216,7 @@ namespace MelneRia.Tests
         {
             string userName;
             PhoneHost phone = TestStore.SignedUp(out userName);
-            string ticket = Login(userName);
+            string ticket = TestStore.Login(userName);
             Task task = SendTodayTask(ticket, "write report");
             phone.Do("appbar Sync");
 

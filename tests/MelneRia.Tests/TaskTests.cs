@@ -23,27 +23,9 @@ namespace MelneRia.Tests
 
         #region Helpers
 
-        private static T Wait<T>(Action<Action<T>> start)
-        {
-            var answer = new System.Threading.Tasks.TaskCompletionSource<T>();
-            start(value => answer.TrySetResult(value));
-            Assert.True(answer.Task.Wait(TimeSpan.FromSeconds(10)), "no answer");
-            return answer.Task.Result;
-        }
-
-        private static string Login(string userName)
-        {
-            return Wait<string>(set =>
-            {
-                TimeRecorderService service = new TimeRecorderService();
-                service.LoginCompleted += (ticket, e) => set(ticket);
-                service.LoginAsync(userName, "secret1");
-            });
-        }
-
         private static List<Task> ServiceTasks(string ticket)
         {
-            return Wait<SyncTasksResult>(set =>
+            return TestStore.Wait<SyncTasksResult>(set =>
             {
                 TimeRecorderService service = new TimeRecorderService();
                 service.SyncTasksCompleted += (result, e) => set(result);
@@ -53,7 +35,7 @@ namespace MelneRia.Tests
 
         private static bool Send(Action<TimeRecorderService> call)
         {
-            return Wait<bool>(set =>
+            return TestStore.Wait<bool>(set =>
             {
                 TimeRecorderService service = new TimeRecorderService();
                 service.UpdateTaskCompleted += (succeeded, e) => set(succeeded);
@@ -126,7 +108,7 @@ namespace MelneRia.Tests
             phone.Do("select MainPivot 0", "appbar Sync");
 
             Assert.Matches("1: family \\| \\+\\s+2: Buy milk \\| family \\(some notes\\) \\| 01/08/2030 - 01/10/2030", tasks);
-            Task master = ServiceTasks(Login(userName)).Single(item => item.IsRecurringMasterTask);
+            Task master = ServiceTasks(TestStore.Login(userName)).Single(item => item.IsRecurringMasterTask);
             Assert.Equal(new object[] { "Buy milk", Folder.FamilyFolderId, new DateTime(2030, 1, 8), 2, 2, 180, 90, "some notes", "example.com", "555-1234", "Main St" },
                 new object[] { master.Subject, master.FolderId, master.StartDate, master.RecurrenceDuration, master.Priority, master.TimeBudget, master.TimeSpent, master.Notes, master.Url, master.Phone, master.Location });
             Assert.Equal(new DateTime(2030, 1, 8, 9, 30, 0, DateTimeKind.Local), master.ReminderDateTime.ToLocalTime());
@@ -144,7 +126,7 @@ namespace MelneRia.Tests
             NewTask(phone, "yearly", "2030-01-08", "select TaskPivot 2", "select RecurrenceListPicker 4", "type YearlyTextBox 1");
             phone.Do("appbar Sync");
 
-            Dictionary<string, TaskRecurrence> saved = ServiceTasks(Login(userName)).Where(item => !item.IsRecurringTask).ToDictionary(item => item.Subject, item => item.Recurrence);
+            Dictionary<string, TaskRecurrence> saved = ServiceTasks(TestStore.Login(userName)).Where(item => !item.IsRecurringTask).ToDictionary(item => item.Subject, item => item.Recurrence);
             Assert.Equal(new TaskDailyRecurrence(3), saved["daily"]);
             Assert.Equal(new TaskMonthlyRecurrence(2, 8), saved["monthly"]);
             Assert.Equal(new TaskYearlyRecurrence(1, new DateTime(2030, 1, 8)), saved["yearly"]);
@@ -176,7 +158,7 @@ namespace MelneRia.Tests
             PhoneHost phone = SignedUp(out userName);
             NewTask(phone, "Report", "2030-01-08");
             phone.Do("appbar Sync");
-            string ticket = Login(userName);
+            string ticket = TestStore.Login(userName);
             Task theirs = ServiceTasks(ticket).Single();
             theirs.Subject = "Report (theirs)";
             Assert.True(Send(service => service.UpdateTaskAsync(ticket, theirs)));
@@ -275,22 +257,22 @@ namespace MelneRia.Tests
         {
             string userName;
             SignedUp(out userName);
-            string ticket = Login(userName);
+            string ticket = TestStore.Login(userName);
             AppData data = new AppData(DateTime.Today);
             data.Initialize(false);
-            Assert.True(Wait<bool>(set =>
+            Assert.True(TestStore.Wait<bool>(set =>
             {
                 data.SyncDataCompleted += (succeeded, foldersSyncTime, tasksSyncTime) => set(succeeded);
                 data.SyncDataAsync(ticket, 0, 0);
             }));
             Task task = new Task(Guid.Empty, Folder.WorkFolderId, "report", "", "", 1, 2, 1.5, 1.5, DateTime.Today, DateTimeEx.MinValue, "", "", "", "", "");
-            Assert.Equal(RequestResult.Succeeded, Wait<RequestResult>(set => new TaskRequest((r, _) => set(r), ticket, data).Create(task)));
+            Assert.Equal(RequestResult.Succeeded, TestStore.Wait<RequestResult>(set => new TaskRequest((r, _) => set(r), ticket, data).Create(task)));
 
             Func<string, double, string[]> update = (subject, timeSpent) =>
             {
                 ServiceHost.Calls.Clear();
                 Task edited = new Task(task.Id, Folder.WorkFolderId, subject, "", "", 1, 2, timeSpent, timeSpent, DateTime.Today, DateTimeEx.MinValue, "", "", "", "", "");
-                Assert.Equal(RequestResult.Succeeded, Wait<RequestResult>(set => new TaskRequest((r, _) => set(r), ticket, data).Update(edited)));
+                Assert.Equal(RequestResult.Succeeded, TestStore.Wait<RequestResult>(set => new TaskRequest((r, _) => set(r), ticket, data).Update(edited)));
                 return ServiceHost.Calls.Select(call => call.Replace(task.Id.ToString(), "{id}")).ToArray();
             };
 
@@ -322,7 +304,7 @@ namespace MelneRia.Tests
             NewTask(phone, "Alpha", "2030-01-08", "select TaskPivot 1", "time ReminderTimePicker 09:30");
             NewTask(phone, "Beta", "2030-01-09", "select TaskPivot 1", "time ReminderTimePicker 09:30");
             phone.Do("appbar Sync");
-            string ticket = Login(userName);
+            string ticket = TestStore.Login(userName);
             List<Task> tasks = ServiceTasks(ticket);
             Task alpha = tasks.Single(item => item.Subject == "Alpha");
             Task beta = tasks.Single(item => item.Subject == "Beta");

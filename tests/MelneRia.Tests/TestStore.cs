@@ -54,6 +54,30 @@ namespace MelneRia.Tests
             return shown.Substring(shown.LastIndexOf("== /", StringComparison.Ordinal));
         }
 
+        /// <summary>
+        /// Starts a call to the service and waits for the value its callback hands over.
+        /// </summary>
+        public static T Wait<T>(Action<Action<T>> start)
+        {
+            var answer = new System.Threading.Tasks.TaskCompletionSource<T>();
+            start(value => answer.TrySetResult(value));
+            Assert.True(answer.Task.Wait(TimeSpan.FromSeconds(10)), "no answer");
+            return answer.Task.Result;
+        }
+
+        /// <summary>
+        /// The ticket of a user made by SignedUp, as another client of the user gets it.
+        /// </summary>
+        public static string Login(string userName)
+        {
+            return Wait<string>(set =>
+            {
+                TimeRecorderService service = new TimeRecorderService();
+                service.LoginCompleted += (ticket, e) => set(ticket);
+                service.LoginAsync(userName, "secret1");
+            });
+        }
+
         public static Task NewTask(string subject, Guid folderId, Guid id = default(Guid))
         {
             return new Task(id, folderId, subject, "2026-03-16", "2026-03-18", 1, 0, 0, 0,

@@ -23,27 +23,6 @@ namespace MelneRia.Tests
         #region Helpers
 
         /// <summary>
-        /// Starts a call and waits for the value its callback hands over.
-        /// </summary>
-        private static T Wait<T>(Action<Action<T>> start)
-        {
-            var answer = new System.Threading.Tasks.TaskCompletionSource<T>();
-            start(value => answer.TrySetResult(value));
-            Assert.True(answer.Task.Wait(TimeSpan.FromSeconds(10)), "no answer");
-            return answer.Task.Result;
-        }
-
-        private static string Login(string userName)
-        {
-            return Wait<string>(set =>
-            {
-                TimeRecorderService service = new TimeRecorderService();
-                service.LoginCompleted += (ticket, e) => set(ticket);
-                service.LoginAsync(userName, "secret1");
-            });
-        }
-
-        /// <summary>
         /// A task due on the day so many days from today, with the hours logged on that day.
         /// </summary>
         private static Task NewTask(string subject, Guid folderId, int days, double hours)
@@ -60,7 +39,7 @@ namespace MelneRia.Tests
         {
             foreach (object item in items)
             {
-                Assert.True(Wait<bool>(set =>
+                Assert.True(TestStore.Wait<bool>(set =>
                 {
                     TimeRecorderService service = new TimeRecorderService();
                     service.UpdateTaskCompleted += (succeeded, e) => set(succeeded);
@@ -81,7 +60,7 @@ namespace MelneRia.Tests
         /// </summary>
         private static SyncTasksResult Service(string ticket)
         {
-            return Wait<SyncTasksResult>(set =>
+            return TestStore.Wait<SyncTasksResult>(set =>
             {
                 TimeRecorderService service = new TimeRecorderService();
                 service.SyncTasksCompleted += (result, e) => set(result);
@@ -101,7 +80,7 @@ namespace MelneRia.Tests
         {
             string userName;
             PhoneHost phone = TestStore.SignedUp(out userName);
-            string ticket = Login(userName);
+            string ticket = TestStore.Login(userName);
             Task report = NewTask("write report", Folder.WorkFolderId, 0, 0);
             Task mom = NewTask("call mom", Folder.FamilyFolderId, 0, 0);
             Put(ticket, report, mom);
@@ -124,7 +103,7 @@ namespace MelneRia.Tests
         {
             string userName;
             PhoneHost phone = TestStore.SignedUp(out userName);
-            string ticket = Login(userName);
+            string ticket = TestStore.Login(userName);
             Task report = NewTask("write report", Folder.WorkFolderId, 0, 0);
             Put(ticket, report, NewTask("call mom", Folder.FamilyFolderId, 30, 0));
             phone.Do("appbar Sync", "menu Edit Six Tasks");
@@ -156,7 +135,7 @@ namespace MelneRia.Tests
         {
             string userName;
             PhoneHost phone = TestStore.SignedUp(out userName);
-            string ticket = Login(userName);
+            string ticket = TestStore.Login(userName);
             Put(ticket, NewTask("write report", Folder.WorkFolderId, 0, 0), NewTask("pay bill", Folder.FamilyFolderId, -1, 0));
             phone.Do("appbar Sync");
 
@@ -173,7 +152,7 @@ namespace MelneRia.Tests
         {
             string userName;
             PhoneHost phone = TestStore.SignedUp(out userName);
-            string ticket = Login(userName);
+            string ticket = TestStore.Login(userName);
             Task report = NewTask("write report", Folder.WorkFolderId, 0, 0);
             Put(ticket, report, new TodayTasks(DateTime.Today, new[] { report.Id, Guid.Empty, Guid.Empty, Guid.Empty, Guid.Empty, Guid.Empty }));
             phone.Do("appbar Sync");
@@ -197,7 +176,7 @@ namespace MelneRia.Tests
         {
             string userName;
             PhoneHost phone = TestStore.SignedUp(out userName);
-            string ticket = Login(userName);
+            string ticket = TestStore.Login(userName);
             // 1000 minutes of work a week ago against 10 hours a week; nothing against family's 5.
             Put(ticket, new Balance(10, 5, 0, 0, 0), NewTask("old project", Folder.WorkFolderId, -7, 1000 / 60.0));
 
@@ -223,7 +202,7 @@ namespace MelneRia.Tests
         {
             string userName;
             PhoneHost phone = TestStore.SignedUp(out userName);
-            string ticket = Login(userName);
+            string ticket = TestStore.Login(userName);
             Put(ticket, new Balance(0, 4, 0, 0, 0));
             phone.Do("appbar Sync");
 
