@@ -193,9 +193,9 @@ namespace MelneRiaApp
 
         public void LoadCollection()
         {
-            // The root folder has no goals or tasks of its own to show, so nothing is reloaded for
-            // it.
-            if (_id != Folder.RootFolderId)
+            // The root folder, and a folder not yet saved (Guid.Empty), have no goals or tasks of
+            // their own to show, so nothing is reloaded for them.
+            if (_id != Folder.RootFolderId && _id != Guid.Empty)
             {
                 var data = App.FolderCollection[_id];
                 LoadGoals(data);

@@ -71,9 +71,9 @@ namespace MelneRiaApp
                     exist |= (goal.Id == ParentId);
                     ParentGoals.Add(new ParentGoalViewModel() { Id = goal.Id.ToString(), Title = goal.Description, IsSelected = (goal.Id == ParentId) });
                 }
-                // Selects the first sibling when the current parent is not among them; this throws
-                // if the parent folder has no goals.
-                if (!exist) ParentGoals[0].IsSelected = true; // default selection is the first item of the collection
+                // Selects the first sibling when the current parent is not among them; with no
+                // siblings nothing is selected.
+                if (!exist && ParentGoals.Count > 0) ParentGoals[0].IsSelected = true; // default selection is the first item of the collection
             }
         }
 

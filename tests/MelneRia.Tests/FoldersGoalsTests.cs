@@ -140,6 +140,17 @@ namespace MelneRia.Tests
         }
 
         [Fact]
+        public void Folder_NewWithAPickedParent_IsListedUnderIt()
+        {
+            PhoneHost phone = TestStore.SignedUp(out _);
+
+            string shown = phone.Do("select MainPivot 2", "tap AddFolderBorder#0", "type NameTextBox Choir", "appbar folder",
+                "select FolderListBox 4", "appbar save");
+            Assert.DoesNotContain("error:", shown);
+            Assert.Matches(@"4: spirit \| \+\r?\n.*5: Choir", TestStore.Last(shown));
+        }
+
+        [Fact]
         public void Folder_TasksPivot_NewTaskAndGetAllTasksFromTheService()
         {
             string userName;
@@ -213,6 +224,18 @@ namespace MelneRia.Tests
 
             screen = TestStore.Last(phone.Do("back", "select MainPivot 3"));
             Assert.Matches(@"0: work \| \+\r?\n.*1: Get fit\r?\n.*2: Run 5k\r?\n.*3: family", screen);
+        }
+
+        [Fact]
+        public void Goal_InASubFolderOfACategoryWithoutGoals()
+        {
+            PhoneHost phone = TestStore.SignedUp(out _);
+            string shown = phone.Do("select MainPivot 2", "tap AddFolderBorder#1", "type NameTextBox Cousins", "appbar save");
+
+            shown = phone.Do("select FolderListBox " + Row(shown, "Cousins"), "select FolderPagePivot 2", "appbar New goal",
+                "type GoalTextBox Visit cousins", "appbar save", "back", "select MainPivot 3");
+            Assert.DoesNotContain("error:", shown);
+            Assert.Contains(": Visit cousins", TestStore.Last(shown));
         }
 
         [Fact]

@@ -173,6 +173,18 @@ namespace MelneRia.Tests
         }
 
         [Fact]
+        public void TaskList_TheRowsCheckBoxCompletesTheTaskOnTheService()
+        {
+            string userName;
+            PhoneHost phone = SignedUp(out userName);
+            NewTask(phone, "Walk", "2030-01-08");
+
+            phone.Do("select MainPivot 1", "check CompletedCheckBox#0", "select MainPivot 0", "appbar Sync");
+
+            Assert.True(ServiceTasks(TestStore.Login(userName)).Single().IsCompleted);
+        }
+
+        [Fact]
         public void CommandList_LogsTime()
         {
             PhoneHost phone = SignedUp(out _);
