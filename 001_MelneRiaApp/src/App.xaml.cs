@@ -153,17 +153,22 @@ namespace MelneRiaApp
 			return AppData.GetTodayTasks(date);
 		}
 
-		public static void InitializeFromStorage(bool isDataLoaded)
+		/// <summary>
+		/// Answers false when the stored data could not be loaded and was reset.
+		/// </summary>
+		public static bool InitializeFromStorage(bool isDataLoaded)
 		{
-            if (!AppData.Initialize(isDataLoaded))
+			bool loaded = AppData.Initialize(isDataLoaded);
+            if (!loaded)
 			{
 				// A failed load discards both sync times, so the next sync runs as a full sync
 				// instead of a delta.
 				AppSettings.FoldersSyncTime = AppSettings.TasksSyncTime = 0;
 			}
-			// This subscribes again on every call, and the app calls it on launch and on each
-			// activation, so the handler can run more than once per sync.
+			// The app calls this on launch and on each activation: the handler is subscribed once.
+			AppData.SyncDataCompleted -= OnSyncDataComplete;
 			AppData.SyncDataCompleted += OnSyncDataComplete;
+			return loaded;
 		}
 
 		public static bool SyncDataAsync()
@@ -400,14 +405,14 @@ namespace MelneRiaApp
 				{
 					// Data is reloaded without a delta sync, because storage already holds what
 					// the agent fetched.
-					InitializeFromStorage(true);
+					bool loaded = InitializeFromStorage(true);
 					InvalidateData(false);
-					// update settings
-					if (folders_sync_time > AppSettings.FoldersSyncTime)
+					// update settings; after a failed load the reset times stay, for a full sync
+					if (loaded && folders_sync_time > AppSettings.FoldersSyncTime)
 					{
 						AppSettings.FoldersSyncTime = folders_sync_time;
 					}
-					if (tasks_sync_time > AppSettings.TasksSyncTime)
+					if (loaded && tasks_sync_time > AppSettings.TasksSyncTime)
 					{
 						AppSettings.TasksSyncTime = tasks_sync_time;
 					}

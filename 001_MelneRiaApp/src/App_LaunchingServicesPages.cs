@@ -136,8 +136,12 @@ namespace MelneRiaApp {
                 _openMainPage = bool.Parse(queryStrings["openMainPage"]);
             }
 
-            UserNameTextBox.Text = App.AppSettings.UserName;
-            PasswordTextBox.Password = App.AppSettings.Password;
+            // A page restored after tombstoning keeps what the user had typed.
+            if (!CanRestorePageState())
+            {
+                UserNameTextBox.Text = App.AppSettings.UserName;
+                PasswordTextBox.Password = App.AppSettings.Password;
+            }
 
             HideNetworkProgress();
         }
@@ -154,6 +158,12 @@ namespace MelneRiaApp {
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);
+
+            // Read here too, as Loaded comes after this.
+            if (NavigationContext.QueryString.ContainsKey("openMainPage"))
+            {
+                _openMainPage = bool.Parse(NavigationContext.QueryString["openMainPage"]);
+            }
 
             if (!LoginRequest.IsLoginRequired())
             {
@@ -253,7 +263,7 @@ namespace MelneRiaApp {
         private void SignUpButton_Click(object sender, RoutedEventArgs e)
         {
             NavigateTo(string.Format("/SignUpPage.xaml?userName={0}&password={1}",
-                UserNameTextBox.Text, PasswordTextBox.Password), false);
+                Uri.EscapeDataString(UserNameTextBox.Text), Uri.EscapeDataString(PasswordTextBox.Password)), false);
         }
 
         protected override void ShowNetworkProgress()

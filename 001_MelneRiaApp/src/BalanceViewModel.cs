@@ -1,4 +1,4 @@
-namespace MelneRiaApp
+﻿namespace MelneRiaApp
 {
     using System;
     using System.Windows.Controls;
@@ -368,9 +368,8 @@ namespace MelneRiaApp
                 this.Category = GetCategory(id);
                 this.TimeGoal = GetGoal(id, App.Balance);
                 this.TimeGoalMax = this.TimeGoal * 2;
-                // Percent of goal; the seconds are divided by a minute goal with no /60. A zero
-                // goal divides by zero and gives infinity or NaN before the int cast.
-                this.TimeSpentVsGoal = (int)((double)seconds2 / goalTimeSpentForPeriod * 100);
+                // Percent of goal: the logged minutes over the minute goal; with no goal it is 0.
+                this.TimeSpentVsGoal = goalTimeSpentForPeriod > 0 ? (int)((double)seconds2 / goalTimeSpentForPeriod * 100) : 0;
                 // Average minutes per week over the covered days, e.g. 6300 s over 11 days is 105
                 // min / 1.57, about 66.
                 this.TimeBudget = (int)((double)seconds / 60 / workingWeeksFor1Week);

@@ -67,6 +67,7 @@ namespace MelneRiaApp
 
                 if (CanRestorePageState())
                 {
+                    StateUtil.RestoreState(State, BalancemeterPivot, BalancemeterPivot.SelectedIndex);
                     StateUtil.RestoreState(State, BalancemeterScrollViewer);
                     StateUtil.RestoreState(State, BalancemeterControl, BalancemeterControl.SelectedItem);
                     StateUtil.RestoreState(State, TimeSpentSlider, TimeSpentSlider.Value);

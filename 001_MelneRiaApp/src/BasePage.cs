@@ -77,19 +77,20 @@ namespace MelneRiaApp
             AdControl.Width = 480;
             AdControl.Height = 80;
             AdControl.IsAutoCollapseEnabled = true;
-            // On an ad error the last child and last row are removed; this assumes nothing was
-            // added to the grid after the ad.
+            // On an ad error the ad and the last row are removed, once.
             AdControl.ErrorOccurred += (sender, e) => RemoveAdControl(grid);
             grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(80) });
             grid.Children.Add(AdControl);
-            Grid.SetRow(AdControl, grid.Children.Count - 1);
+            Grid.SetRow(AdControl, grid.RowDefinitions.Count - 1);
             Grid.SetColumnSpan(AdControl, 2);
         }
 
         private void RemoveAdControl(Grid grid)
         {
-            grid.Children.RemoveAt(grid.Children.Count - 1);
-            grid.RowDefinitions.RemoveAt(grid.RowDefinitions.Count - 1);
+            if (grid.Children.Remove(AdControl))
+            {
+                grid.RowDefinitions.RemoveAt(grid.RowDefinitions.Count - 1);
+            }
         }
 
         protected string GetHomeAdUnit()
@@ -220,7 +221,7 @@ namespace MelneRiaApp
                 var parentWidth = 0.0;
                 var element = m_autoWidthElement;
                 // Walks up to the first ancestor already measured, adding the margins of each
-                // unmeasured element it passes; the loop expects such an ancestor to exist.
+                // unmeasured element it passes; with none, as before layout, the width is 0.
                 while (element != null && element.ActualWidth <= 0.0)
                 {
                     parentWidth += element.Margin.Left + element.Margin.Right;
@@ -229,7 +230,7 @@ namespace MelneRiaApp
 
                 // In landscape the application bar sits at the side and takes 68 pixels of width.
                 var applicationBarWidth = m_hasApplicationBar && IsLandscape ? APPLICATION_BAR_WIDTH : 0;
-                var widthToSet = element.ActualWidth - parentWidth - applicationBarWidth - m_autoWidthAdjustment;
+                var widthToSet = (element != null ? element.ActualWidth : 0.0) - parentWidth - applicationBarWidth - m_autoWidthAdjustment;
 
                 // A non-positive width, as before layout, is skipped so the bound value keeps its
                 // last good size.
@@ -591,14 +592,14 @@ namespace MelneRiaApp
         {
             var result = new System.Text.StringBuilder();
             // The result always starts with "?tile=true", so every query entry is joined with '&';
-            // keys and values are appended without escaping.
+            // values are escaped again, as the query string holds them decoded.
             result.Append(string.Format("?{0}=true", TILE_KEY));
             foreach (var entry in qs)
             {
                 result.Append((result.Length == 0) ? '?' : '&');
                 result.Append(entry.Key);
                 result.Append('=');
-                result.Append(entry.Value);
+                result.Append(Uri.EscapeDataString(entry.Value));
             }
             return result.ToString();
         }

@@ -38,7 +38,12 @@ namespace MelneRiaApp
                     // controls; with no page it runs on the caller's thread.
                     this._page.Dispatcher.BeginInvoke(() =>
                         {
-                            this.SaveDataCompleted(true, state);
+                            // Read again: the last handler may have left before this runs.
+                            SaveDataCompletedHandler handler = this.SaveDataCompleted;
+                            if (handler != null)
+                            {
+                                handler(true, state);
+                            }
                         });
                 }
                 else
@@ -58,7 +63,11 @@ namespace MelneRiaApp
                 {
                     this._page.Dispatcher.BeginInvoke(() =>
                     {
-                        this.SaveDataCompleted(result == RequestResult.Succeeded, state);
+                        SaveDataCompletedHandler handler = this.SaveDataCompleted;
+                        if (handler != null)
+                        {
+                            handler(result == RequestResult.Succeeded, state);
+                        }
                     });
                 }
                 else

@@ -689,6 +689,7 @@ namespace MelneRiaApp
 
         private void OnLoadTasks(bool succeeded, object state)
         {
+            (this.DataContext as FolderViewModel).LoadTasksCompleted -= this.OnLoadTasks;
             if (succeeded)
             {
                 // Once every task has loaded the link is no longer needed. On failure it gets its

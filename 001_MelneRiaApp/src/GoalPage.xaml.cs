@@ -76,6 +76,7 @@ namespace MelneRiaApp
 
                 if (CanRestorePageState())
                 {
+                    StateUtil.RestoreState(State, GoalPivot, GoalPivot.SelectedIndex);
                     StateUtil.RestoreState(State, GoalScrollViewer);
                     StateUtil.RestoreState(State, GoalTextBox, GoalTextBox.Text);
                     StateUtil.RestoreState(State, ParentListBox, ParentListBox.SelectedIndex);

@@ -24,7 +24,8 @@ namespace MelneRiaApp
             for (int i = 0; i < items.Count; i++)
             {
                 // Inside the parent's block: stop at the first row that is shallower, a category
-                // header, or a sibling whose key sorts at or after the new one.
+                // header, or a sibling whose key sorts at or after the new one; deeper rows are
+                // the siblings' own children. A hidden row's id starts with "_".
                 if (whitespaces != null)
                 {
                     bool found = false;
@@ -33,9 +34,9 @@ namespace MelneRiaApp
                     {
                         found = true;
                     }
-                    else
+                    else if (!items[i].Name.StartsWith(whitespaces + " "))
                     {
-                        var folderId = new Guid(items[i].Id);
+                        var folderId = new Guid(items[i].Id.TrimStart('_'));
                         if (folderCollection.ContainsKey(folderId))
                         {
                             found = CompareOrderKeys(orderKey, ToFolderOrderKey(folderCollection[folderId])) <= 0;
@@ -56,7 +57,7 @@ namespace MelneRiaApp
                     continue;
                 }
 
-                if (items[i].Id == categoryId)
+                if (items[i].Id == categoryId || items[i].Id == "_" + categoryId)
                 {
                     int w = 0;
                     // Parent indent depth: 4 leading spaces means depth 2, so children get depth 3
@@ -69,9 +70,9 @@ namespace MelneRiaApp
                 }
             }
 
-            // Only a new folder is appended when no place was found; that requires its parent to
-            // have been found, or whitespaces is null.
-            if (prevFolder == null)
+            // Only a new folder is appended when no place was found, and only under a parent
+            // that is listed.
+            if (prevFolder == null && whitespaces != null)
             {
                 items.Add(CreateMainFolderViewModel(newFolder, whitespaces.Length / WHITESPACES));
             }

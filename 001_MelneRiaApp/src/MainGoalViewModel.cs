@@ -54,9 +54,10 @@ namespace MelneRiaApp
                 if (parentGoalIndex > -2)
                 {
                     // A root goal goes before the next folder header; a child goes before the next
-                    // row at the parent's level or the first sibling with an earlier end date.
+                    // row at the parent's level or shallower, or the first sibling with an earlier
+                    // end date (deeper rows are the siblings' own children).
                     if ((parentGoalIndex == -1 && !string.IsNullOrEmpty(items[i].CategoryId)) || // goal at root level
-                        (parentGoalIndex >= 0 && (items[i].Level == parentGoalIndex || DateTime.Compare(goalDateBeingInserted, ToGoalOrderKey(items[i].FolderId, folderCollection)) > 0)))
+                        (parentGoalIndex >= 0 && (items[i].Level <= parentGoalIndex || items[i].Level == parentGoalIndex + 1 && DateTime.Compare(goalDateBeingInserted, ToGoalOrderKey(items[i].FolderId, folderCollection)) > 0)))
                     {
                         items.Insert(i, CreateMainGoalViewModel(newGoal, parentGoalIndex == -1 ? 0 : parentGoalIndex + 1, folderCollection));
                         return;

@@ -48,7 +48,8 @@ namespace MelneRiaApp
         private void PriorityPage_Loaded(object sender, RoutedEventArgs e)
         {
             var queryString = this.NavigationContext.QueryString;
-            if (queryString.ContainsKey("pri"))
+            // A page restored after tombstoning keeps the choice it had instead.
+            if (queryString.ContainsKey("pri") && !CanRestorePageState())
             {
                 // The query value is a quadrant index; a non-numeric value makes Int32.Parse
                 // throw.
@@ -66,6 +67,7 @@ namespace MelneRiaApp
                 // to survive tombstoning.
                 StateUtil.PreserveState(this.State, textBlock);
             }
+            this.State["Priority"] = _priority;
 
             SetPreservePageState();
         }
@@ -81,6 +83,7 @@ namespace MelneRiaApp
                     // The current text is the fallback when nothing was saved for that block.
                     StateUtil.RestoreState(this.State, textBlock, textBlock.Text);
                 }
+                _priority = (int?)this.State["Priority"];
             }
         }
 

@@ -33,7 +33,7 @@ namespace MelneRiaApp
 
         private bool _respondToEvent;
         private DateTime _timeUpdated;
-        private int m_mouseMoveCount;
+        private int m_mouseMoveCount = 2;
 
         StoryboardManager m_taskStoryboardManager = new StoryboardManager("TasksListBox_Select", "TasksListBox_Unselect");
         StoryboardManager m_jumpStoryboardManager = new StoryboardManager("JumpStoryboard_Select", "JumpStoryboard_Unselect");
@@ -234,7 +234,10 @@ namespace MelneRiaApp
         private void AddTask_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             m_jumpStoryboardManager.Unselect(TasksListBox);
-            if (CreateNewTask != null)
+            // A drag has already asked for the new task; till the next press moves ask nothing.
+            bool dragged = m_mouseMoveCount > 1;
+            m_mouseMoveCount = 2;
+            if (CreateNewTask != null && !dragged)
             {
                 CreateNewTask((sender as FrameworkElement).Tag as string);
             }
@@ -243,11 +246,11 @@ namespace MelneRiaApp
 
         /// <summary>
         /// The first move after pressing Add is tolerated; a second one counts as a drag and opens
-        /// the new task right away.
+        /// the new task right away, once.
         /// </summary>
         private void Canvas_MouseMove(object sender, MouseEventArgs e)
         {
-            if (m_mouseMoveCount++ >= 1)
+            if (m_mouseMoveCount++ == 1)
             {
                 m_jumpStoryboardManager.Unselect(TasksListBox);
                 if (CreateNewTask != null)

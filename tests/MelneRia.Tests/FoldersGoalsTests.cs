@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using LanvoNia;
 using MelneRia.Host;
@@ -47,6 +48,16 @@ namespace MelneRia.Tests
         private static string NewFolder(PhoneHost phone, string name)
         {
             return phone.Do("select MainPivot 2", "appbar New folder", "type NameTextBox " + name, "appbar save");
+        }
+
+        /// <summary>
+        /// A new folder on the MainPage's folders pivot from 2030-01-01 to the end date, in work
+        /// unless the commands pick its parent.
+        /// </summary>
+        private static string DatedFolder(PhoneHost phone, string name, string endDate, params string[] pickParent)
+        {
+            return phone.Do(new[] { "select MainPivot 2", "appbar New folder", "type NameTextBox " + name }.Concat(pickParent).Concat(new[] {
+                "uncheck SameDateAsParentCheckBox", "date StartDatePicker 2030-01-01", "date EndDatePicker " + endDate, "appbar save" }).ToArray());
         }
 
         /// <summary>
@@ -151,6 +162,22 @@ namespace MelneRia.Tests
         }
 
         [Fact]
+        public void Folder_NewGoesPastASiblingsChildren_AndUnderAParentTheFilterHides()
+        {
+            PhoneHost phone = TestStore.SignedUp(out _);
+            // Ends last, its child first: Beta, ending between them, goes below the child.
+            DatedFolder(phone, "Alpha", "2030-12-31");
+            DatedFolder(phone, "Sub", "2030-01-31", "appbar folder", "select FolderListBox 1");
+            string screen = TestStore.Last(DatedFolder(phone, "Beta", "2030-06-30"));
+            Assert.Matches(@"1: Alpha.*\r?\n.*2:   Sub.*\r?\n.*3: Beta", screen);
+
+            // The filter hides all three (not active today); Gamma goes under the hidden Alpha.
+            string shown = phone.Do("appbar Filter", "appbar New folder", "type NameTextBox Gamma", "appbar folder", "select FolderListBox 1", "appbar save");
+            Assert.DoesNotContain("error:", shown);
+            Assert.Matches(@"1: Alpha.*\r?\n.*2:   Gamma\r?\n.*3:   Sub", TestStore.Last(phone.Do("appbar Filter")));
+        }
+
+        [Fact]
         public void Folder_TasksPivot_NewTaskAndGetAllTasksFromTheService()
         {
             string userName;
@@ -224,6 +251,23 @@ namespace MelneRia.Tests
 
             screen = TestStore.Last(phone.Do("back", "select MainPivot 3"));
             Assert.Matches(@"0: work \| \+\r?\n.*1: Get fit\r?\n.*2: Run 5k\r?\n.*3: family", screen);
+        }
+
+        [Fact]
+        public void Goal_UnderAGoalOfAFolderTree_GoesPastTheSiblingsChildren()
+        {
+            PhoneHost phone = TestStore.SignedUp(out _);
+            phone.Do("select MainPivot 3", "tap AddGoalBorder#0", "type GoalTextBox Get fit", "appbar save");
+            DatedFolder(phone, "Alpha", "2030-12-31");
+            DatedFolder(phone, "Sub", "2030-01-31", "appbar folder", "select FolderListBox 1");
+            DatedFolder(phone, "Beta", "2030-06-30");
+
+            // Each folder's new goal takes the first goal of its parent folder as its parent.
+            foreach (string row in new[] { "1 Run 5k", "2 Sprint", "3 Swim" })
+                phone.Do("select FolderListBox " + row.Substring(0, 1), "select FolderPagePivot 2", "appbar New goal",
+                    "type GoalTextBox " + row.Substring(2), "appbar save", "back");
+            string screen = TestStore.Last(phone.Do("select MainPivot 3"));
+            Assert.Matches(@"1: Get fit\r?\n.*2: Run 5k\r?\n.*3: Sprint\r?\n.*4: Swim\r?\n.*5: family", screen);
         }
 
         [Fact]

@@ -90,6 +90,15 @@ namespace MelneRia.Tests
                 Assert.StartsWith("== /MainPage.xaml ==", TestStore.Last(Do("appbar 0", "type TitleTextBox " + subject, "appbar save")));
             }
 
+            /// <summary>
+            /// Leaves one of the app's files in the phone's store half written.
+            /// </summary>
+            public void Spoil(string fileName)
+            {
+                foreach (string path in Directory.GetFiles(_store, fileName, SearchOption.AllDirectories))
+                    File.WriteAllText(path, "{");
+            }
+
             public void Dispose()
             {
                 _process.StandardInput.Close();
@@ -207,6 +216,22 @@ namespace MelneRia.Tests
 
                 Assert.Contains("second from the web |", screen);
                 Assert.DoesNotContain("third from the web |", screen);
+            }
+        }
+
+        [Fact]
+        public void ComingBackAfterTheAgentSynced_ToDataThatDoesNotLoad_SyncsItAllAgain()
+        {
+            using (ConsolePhone phone = new ConsolePhone())
+            {
+                phone.SignUp();
+                phone.NewTask("kept");
+                phone.Do("deactivate", "agent resource");
+                phone.Spoil("Tasks.txt");
+
+                // The data is reset; a shake syncs it from the service again, in full.
+                string screen = TestStore.Last(phone.Do("activate", "shake", "wait 1", "select MainPivot 1"));
+                Assert.Contains("kept |", screen);
             }
         }
 

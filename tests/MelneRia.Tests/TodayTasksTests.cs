@@ -177,8 +177,10 @@ namespace MelneRia.Tests
             string userName;
             PhoneHost phone = TestStore.SignedUp(out userName);
             string ticket = TestStore.Login(userName);
-            // 1000 minutes of work a week ago against 10 hours a week; nothing against family's 5.
-            Put(ticket, new Balance(10, 5, 0, 0, 0), NewTask("old project", Folder.WorkFolderId, -7, 1000 / 60.0));
+            // 1000 minutes of work a week ago against 10 hours a week; nothing against family's 5;
+            // two hours with friends, who have no goal.
+            Put(ticket, new Balance(10, 5, 0, 0, 0), NewTask("old project", Folder.WorkFolderId, -7, 1000 / 60.0),
+                NewTask("choir", Folder.FriendsFolderId, -7, 2));
 
             string screen = TestStore.Last(phone.Do("appbar Sync"));
             Assert.Contains("WorkMark: mark at top 90", screen);
@@ -194,6 +196,7 @@ namespace MelneRia.Tests
             screen = TestStore.Last(phone.Do("tap FamilyMark"));
             Assert.Contains("GoalSlider: slider 5 (disabled)", screen);
             Assert.Contains("TimeSpentGoalSlider: slider 0 (disabled)", screen);
+            Assert.Contains("TimeSpentGoalSlider: slider 0 (disabled)", TestStore.Last(phone.Do("tap FriendsMark")));
             Assert.Contains("/Home/AboutBalancemeterPage", TestStore.Last(phone.Do("select BalancemeterPivot 1")));
         }
 
