@@ -134,6 +134,28 @@ namespace MelneRia.Tests
         }
 
         [Fact]
+        public void SyncFolder_AFolderMovedUnderAParentThatArrivesLaterKeepsItsChildrenAndGoals()
+        {
+            AppStorage storage = NewStorage();
+            Folder house = new Folder(Guid.Empty, Folder.FamilyFolderId, "house", false, null, null);
+            storage.SyncFolder(house);
+            storage.SyncFolder(new Folder(Guid.Empty, house.Id, "roof", false, null, null));
+            storage.SyncGoal(new Goal(Guid.Empty, house.Id, Goal.RootGoalId, "fix the roof"));
+            Folder home = new Folder(Guid.Empty, Folder.FamilyFolderId, "home", false, null, null);
+            Folder moved = new Folder(house.Id, home.Id, "house", false, null, null);
+
+            // The delta lists the moved folder before its new parent, so it is retried after it.
+            Assert.False(storage.SyncFolder(moved));
+            Assert.True(storage.SyncFolder(home));
+            Assert.True(storage.SyncFolder(moved));
+
+            Folder family = storage.Folders.Find(Folder.FamilyFolderId);
+            Assert.Equal(new[] { "home" }, family.Children.Select(item => item.Name));
+            Assert.Equal(new[] { "roof" }, family.Children[0].Children.Single().Children.Select(item => item.Name));
+            Assert.Equal(new[] { "fix the roof" }, family.Children[0].Children.Single().Goals.Select(item => item.Description));
+        }
+
+        [Fact]
         public void Recurrence_NextOccurrence()
         {
             // every second week on Monday and Wednesday: from Wednesday 18 March past the week's end

@@ -54,6 +54,12 @@ namespace LanvoNia
 			}
 
 			Folder local = Folders == null ? null : Folders.Find(folder.Id);
+			Folder parent = Folders == null ? null : Folders.Find(folder.ParentId);
+			// False means the parent is not in the local tree yet, so the caller can retry once
+			// the parent has been synced; the folder stays under its old parent until then.
+			if(parent == null)
+				return false;
+
 			// change of parent, remove from old parent
 			if(local != null && local.ParentId != folder.ParentId)
 			{
@@ -71,12 +77,6 @@ namespace LanvoNia
 			}
 
 			// find folder and replace or add
-			Folder parent = Folders == null ? null : Folders.Find(folder.ParentId);
-			// False means the parent is not in the local tree yet, so the caller can retry once
-			// the parent has been synced.
-			if(parent == null)
-				return false;
-
 			if(folder.IsDeleted)
 				parent.Children = parent.Children.Where(item => item.Id != folder.Id).ToArray();
 			else
