@@ -2,6 +2,7 @@ using System;
 using System.IO.IsolatedStorage;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using LanvoNia;
 using TimeRecorderSite.Models;
 using Xunit;
@@ -131,6 +132,21 @@ namespace MelneRia.Tests
             Assert.Equal(new[] { "roof" }, family.Children[0].Children.Select(item => item.Name));
             Assert.Equal(new[] { goal.Id }, family.Children[0].Goals.Select(item => item.Id));
             Assert.Equal(new[] { "house", "car" }, storage.OriginalFolders.Find(Folder.FamilyFolderId).Children.Select(item => item.Name));
+        }
+
+        [Fact]
+        public void Storage_ReleasesItsLockForTheAgentWaitingOnIt()
+        {
+            // The agent's process has the lock open, waiting for it, while the app loads.
+            using (Mutex agent = new Mutex(false, "MelneRia.AppStorage.Mutex"))
+            {
+                NewStorage();
+                bool loaded = false;
+                Thread other = new Thread(() => loaded = new AppStorage(Date).Load());
+                other.Start();
+                other.Join();
+                Assert.True(loaded);
+            }
         }
 
         [Fact]

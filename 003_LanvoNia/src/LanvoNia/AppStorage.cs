@@ -112,19 +112,26 @@ namespace LanvoNia
                 {
                     if (proceed)
                     {
-                        using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                        try
                         {
-                            LoadFolders(store);
-                            LoadTasks(store);
-                            LoadTodayTasks(store);
-                            LoadBalance(store);
-                            // Set before the modified list is loaded, so a failure reading
-                            // Modified.txt leaves the cache marked loaded but IsLoaded false.
-                            IsCacheLoaded = true;
-                            LoadModified(store);
-                            IsLoaded = true;
+                            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                            {
+                                LoadFolders(store);
+                                LoadTasks(store);
+                                LoadTodayTasks(store);
+                                LoadBalance(store);
+                                // Set before the modified list is loaded, so a failure reading
+                                // Modified.txt leaves the cache marked loaded but IsLoaded false.
+                                IsCacheLoaded = true;
+                                LoadModified(store);
+                                IsLoaded = true;
+                            }
+                            return true;
                         }
-                        return true;
+                        finally
+                        {
+                            mutex.ReleaseMutex();
+                        }
                     }
                 }
 
@@ -146,15 +153,22 @@ namespace LanvoNia
                 {
                     if (proceed)
                     {
-                        using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                        try
                         {
-                            SaveFolders(store);
-                            SaveTasks(store);
-                            SaveTodayTasks(store);
-                            SaveBalance(store);
-                            // Each file is written separately, so an exception partway through can
-                            // leave some files new and others old.
-                            SaveModified(store);
+                            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                            {
+                                SaveFolders(store);
+                                SaveTasks(store);
+                                SaveTodayTasks(store);
+                                SaveBalance(store);
+                                // Each file is written separately, so an exception partway through can
+                                // leave some files new and others old.
+                                SaveModified(store);
+                            }
+                        }
+                        finally
+                        {
+                            mutex.ReleaseMutex();
                         }
                     }
                 }
@@ -170,9 +184,16 @@ namespace LanvoNia
                 {
                     if (proceed)
                     {
-                        using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                        try
                         {
-                            SaveModified(store);
+                            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                            {
+                                SaveModified(store);
+                            }
+                        }
+                        finally
+                        {
+                            mutex.ReleaseMutex();
                         }
                     }
                 }
@@ -194,25 +215,32 @@ namespace LanvoNia
             {
                 if (proceed)
                 {
-                    using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                    try
                     {
-                        foreach (string file in ALL_FILES)
+                        using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
                         {
-                            if (store.FileExists(file))
+                            foreach (string file in ALL_FILES)
                             {
-                                // Keeping Modified.txt preserves pending changes that have not
-                                // been sent yet.
-                                if (file == MODIFIED && deleteModified == false)
+                                if (store.FileExists(file))
                                 {
-                                    // Do not delete
-                                }
-                                else
-                                {
-                                    store.DeleteFile(file);
+                                    // Keeping Modified.txt preserves pending changes that have not
+                                    // been sent yet.
+                                    if (file == MODIFIED && deleteModified == false)
+                                    {
+                                        // Do not delete
+                                    }
+                                    else
+                                    {
+                                        store.DeleteFile(file);
+                                    }
                                 }
                             }
-                        }
 
+                        }
+                    }
+                    finally
+                    {
+                        mutex.ReleaseMutex();
                     }
                 }
             }
@@ -226,20 +254,27 @@ namespace LanvoNia
             {
                 if (proceed)
                 {
-                    using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                    try
                     {
-                        if (store.FileExists(MODIFIED))
+                        using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
                         {
-                            using (IsolatedStorageFileStream isoFileStream = store.OpenFile(MODIFIED, FileMode.Open))
+                            if (store.FileExists(MODIFIED))
                             {
-                                byte[] buffer = new byte[isoFileStream.Length];
-                                // A single Read call is assumed to fill the buffer; the length is
-                                // cast to int.
-                                isoFileStream.Read(buffer, 0, (int)isoFileStream.Length);
-                                string text = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
-                                return text;
+                                using (IsolatedStorageFileStream isoFileStream = store.OpenFile(MODIFIED, FileMode.Open))
+                                {
+                                    byte[] buffer = new byte[isoFileStream.Length];
+                                    // A single Read call is assumed to fill the buffer; the length is
+                                    // cast to int.
+                                    isoFileStream.Read(buffer, 0, (int)isoFileStream.Length);
+                                    string text = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
+                                    return text;
+                                }
                             }
                         }
+                    }
+                    finally
+                    {
+                        mutex.ReleaseMutex();
                     }
                 }
             }
@@ -249,12 +284,17 @@ namespace LanvoNia
         private Mutex CreateMutex(out bool proceed)
         {
             // The mutex is created without initial ownership and is only waited on here. Disposing
-            // it in the callers does not release a successful wait.
+            // it in the callers does not release a successful wait, so they release it themselves.
             Mutex mutex = new Mutex(false, MUTEX_NAME);
             try
             {
-                // Abandoned or interrupted waits land in the catch and count as not acquired.
+                // Interrupted waits land in the last catch and count as not acquired.
                 proceed = mutex.WaitOne(MUTEX_TIMEOUT);
+            }
+            catch (AbandonedMutexException)
+            {
+                // The other owner ended without releasing it; the wait still acquired it.
+                proceed = true;
             }
             catch
             {
@@ -277,13 +317,20 @@ namespace LanvoNia
             {
                 if (proceed)
                 {
-                    using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                    try
                     {
-                        using (IsolatedStorageFileStream isoFileStream = store.OpenFile(BACKGROUND_AGENT, FileMode.Create))
+                        using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
                         {
-                            byte[] buffer = Encoding.UTF8.GetBytes(sb.ToString());
-                            isoFileStream.Write(buffer, 0, buffer.Length);
+                            using (IsolatedStorageFileStream isoFileStream = store.OpenFile(BACKGROUND_AGENT, FileMode.Create))
+                            {
+                                byte[] buffer = Encoding.UTF8.GetBytes(sb.ToString());
+                                isoFileStream.Write(buffer, 0, buffer.Length);
+                            }
                         }
+                    }
+                    finally
+                    {
+                        mutex.ReleaseMutex();
                     }
                 }
             }
@@ -299,27 +346,34 @@ namespace LanvoNia
             {
                 if (proceed)
                 {
-                    using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                    try
                     {
-                        if (store.FileExists(BACKGROUND_AGENT))
+                        using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
                         {
-                            using (IsolatedStorageFileStream isoFileStream = store.OpenFile(BACKGROUND_AGENT, FileMode.Open))
+                            if (store.FileExists(BACKGROUND_AGENT))
                             {
-                                byte[] buffer = new byte[isoFileStream.Length];
-                                isoFileStream.Read(buffer, 0, buffer.Length);
-                                string text = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
-                                string[] tokens = text.Split(',');
-                                // A file without a comma, or with a non-numeric value, throws here
-                                // and the file is not deleted.
-                                foldersSyncTime = long.Parse(tokens[0]);
-                                tasksSyncTime = long.Parse(tokens[1]);
-                            }
+                                using (IsolatedStorageFileStream isoFileStream = store.OpenFile(BACKGROUND_AGENT, FileMode.Open))
+                                {
+                                    byte[] buffer = new byte[isoFileStream.Length];
+                                    isoFileStream.Read(buffer, 0, buffer.Length);
+                                    string text = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
+                                    string[] tokens = text.Split(',');
+                                    // A file without a comma, or with a non-numeric value, throws here
+                                    // and the file is not deleted.
+                                    foldersSyncTime = long.Parse(tokens[0]);
+                                    tasksSyncTime = long.Parse(tokens[1]);
+                                }
 
-                            if (deleteAfterRead)
-                            {
-                                store.DeleteFile(BACKGROUND_AGENT);
+                                if (deleteAfterRead)
+                                {
+                                    store.DeleteFile(BACKGROUND_AGENT);
+                                }
                             }
                         }
+                    }
+                    finally
+                    {
+                        mutex.ReleaseMutex();
                     }
                 }
             }
