@@ -178,6 +178,8 @@ namespace MelneRia.Tests
             Assert.Equal(new DateTime(2026, 3, 30), new TaskWeeklyRecurrence(2, RecurrenceDayOfWeek.Monday | RecurrenceDayOfWeek.Wednesday).GetNextOccurrence(new DateTime(2026, 3, 18)));
             // every month on the 31st: February has no 31st
             Assert.Equal(new DateTime(2026, 2, 28), new TaskMonthlyRecurrence(1, 31).GetNextOccurrence(new DateTime(2026, 1, 31)));
+            // every year on 29 February: the next year has no 29 February
+            Assert.Equal(new DateTime(2025, 2, 28), new TaskYearlyRecurrence(1, new DateTime(2024, 2, 29)).GetNextOccurrence(new DateTime(2024, 2, 29)));
             Assert.Equal(DateTimeEx.MaxValue, new TaskRecurrence().GetNextOccurrence(Date));
         }
 

@@ -60,10 +60,10 @@ namespace TimeRecorderSite.Models
         public override DateTime GetNextOccurrence(DateTime dt)
         {
             // The time of day is dropped. If Date is Feb 29 and the target year is not a leap
-            // year, the DateTime constructor throws ArgumentOutOfRangeException. The month and day
+            // year, the day is clamped to Feb 28, as a monthly rule clamps. The month and day
             // of dt are ignored, so only the year changes: for example, Years = 1 and dt in 2010
             // gives the 2011 date.
-            return new DateTime(dt.Year + Years, Date.Month, Date.Day);
+            return new DateTime(dt.Year + Years, Date.Month, Math.Min(Date.Day, DateTime.DaysInMonth(dt.Year + Years, Date.Month)));
         }
         #endregion
 
