@@ -30,6 +30,11 @@ namespace MelneRia.Tests
         public static bool IsDown { get; set; }
 
         /// <summary>
+        /// While set every call is answered 200 OK with this body, as by a network's sign-in page.
+        /// </summary>
+        public static string Answer { get; set; }
+
+        /// <summary>
         /// Every call that reached the service, as "METHOD /path", in order.
         /// </summary>
         public static readonly ConcurrentQueue<string> Calls = new ConcurrentQueue<string>();
@@ -46,6 +51,8 @@ namespace MelneRia.Tests
             app.Use((context, next) =>
             {
                 Calls.Enqueue(context.Request.Method + " " + context.Request.Path);
+                if (Answer != null)
+                    return context.Response.WriteAsync(Answer);
                 if (!IsDown)
                     return next(context);
                 context.Response.StatusCode = StatusCodes.Status503ServiceUnavailable;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Runtime.Serialization;
 using LanvoNia;
 using Xunit;
 
@@ -146,17 +147,31 @@ namespace MelneRia.Tests
         }
 
         [Fact]
-        public void SyncFolders_WithAnUnknownTicketFails()
+        public void SyncFolders_FailsWithAnUnknownTicketAndOnAnAnswerThatIsNotJson()
         {
-            Tuple<SyncFoldersResult, Exception> answer = TestStore.Wait<Tuple<SyncFoldersResult, Exception>>(set =>
+            string ticket = NewUser();
+            Func<string, Tuple<SyncFoldersResult, Exception>> sync = t => TestStore.Wait<Tuple<SyncFoldersResult, Exception>>(set =>
             {
                 TimeRecorderService service = new TimeRecorderService();
                 service.SyncFoldersCompleted += (result, e) => set(Tuple.Create(result, e));
-                service.SyncFoldersAsync("unknown", 0, 0);
+                service.SyncFoldersAsync(t, 0, 0);
             });
 
+            Tuple<SyncFoldersResult, Exception> answer = sync("unknown");
             Assert.Null(answer.Item1);
             Assert.IsType<WebException>(answer.Item2);
+
+            ServiceHost.Answer = "<html><body>Sign in to use this network</body></html>";
+            try
+            {
+                answer = sync(ticket);
+            }
+            finally
+            {
+                ServiceHost.Answer = null;
+            }
+            Assert.Null(answer.Item1);
+            Assert.IsType<SerializationException>(answer.Item2);
         }
 
         #endregion

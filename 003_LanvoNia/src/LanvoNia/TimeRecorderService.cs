@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Windows;
 
@@ -400,10 +401,9 @@ namespace LanvoNia
             req.BeginGetResponse(
                 ar =>
                 {
-                    // Only WebException is caught. A non-200 response usually also arrives here as
-                    // a WebException, so 404s can be detected through TimeRecorderServiceUtil. A
-                    // JSON parse error thrown by FromJson is not caught and escapes on the
-                    // callback thread.
+                    // A non-200 response usually arrives here as a WebException, so 404s can be
+                    // detected through TimeRecorderServiceUtil. A JSON parse error thrown by
+                    // FromJson is handed to the handler as well.
                     try
                     {
                         // The response object.
@@ -428,6 +428,10 @@ namespace LanvoNia
                         }
                     }
                     catch (WebException e)
+                    {
+                        handler.Invoke(e, default(T));
+                    }
+                    catch (SerializationException e)
                     {
                         handler.Invoke(e, default(T));
                     }
