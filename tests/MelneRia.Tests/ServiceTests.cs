@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Runtime.Serialization;
@@ -237,6 +238,43 @@ namespace MelneRia.Tests
             Task synced = phone.Data.TaskCollection[task.Id];
             Assert.Equal(new[] { 120, 120 }, new[] { synced.TimeSpent, synced.TimeSpentToday });
             Assert.True(synced.IsCompleted);
+        }
+
+        [Fact]
+        public void SyncTasks_AFullSyncOnAPhoneWithDayFirstDatesKeepsTasksCompletedSinceTheStartDate()
+        {
+            string ticket = NewUser();
+            Task task = NewTask("report", Folder.WorkFolderId);
+            task.CompletedDate = new DateTime(2026, 3, 20, 0, 0, 0, DateTimeKind.Utc);
+            Assert.True(TestStore.Wait<bool>(set =>
+            {
+                TimeRecorderService service = new TimeRecorderService();
+                service.UpdateTaskCompleted += (succeeded, e) => set(succeeded);
+                service.CreateTaskAsync(ticket, task);
+            }));
+
+            // 05/03/2026 on a British phone, 5/3/2569 on a Thai one, whose year is the Buddhist one.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            foreach (string name in new[] { "en-GB", "th-TH" })
+            {
+                CultureInfo.CurrentCulture = new CultureInfo(name);
+                SyncTasksResult synced;
+                try
+                {
+                    synced = TestStore.Wait<SyncTasksResult>(set =>
+                    {
+                        TimeRecorderService service = new TimeRecorderService();
+                        service.SyncTasksCompleted += (result, e) => set(result);
+                        service.SyncTasksAsync(ticket, 0, new DateTime(2026, 3, 5), new DateTime(2026, 4, 5), 0);
+                    });
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
+
+                Assert.Equal(new[] { task.Id }, synced.Tasks.Select(item => item.Id));
+            }
         }
 
         [Fact]

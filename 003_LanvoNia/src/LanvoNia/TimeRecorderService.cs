@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -214,9 +215,8 @@ namespace LanvoNia
         #region Tasks
         public void SyncTasksAsync(string ticket, long timestamp, DateTime startDate, DateTime endDate, int nonce)
         {
-            // ToShortDateString follows the current culture, unlike ToUrlString, so the server
-            // sees a culture-specific date format here.
-            Uri uri = CreateUri(string.Format("SyncTasks?t={0}&ts={1}&sd={2}&ed={3}&n={4}", ticket, timestamp, startDate.ToShortDateString(), endDate.ToShortDateString(), nonce));
+            // Dates go out as yyyy-MM-dd, whatever the phone's culture.
+            Uri uri = CreateUri(string.Format("SyncTasks?t={0}&ts={1}&sd={2}&ed={3}&n={4}", ticket, timestamp, ToUrlString(startDate), ToUrlString(endDate), nonce));
             DoGet<SyncTasksResult>(uri, OnSyncTasks);
         }
 
@@ -578,7 +578,7 @@ namespace LanvoNia
 
         static string ToUrlString(DateTime date)
         {
-            return date.ToString("yyyy-MM-dd");
+            return date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         }
 
         #endregion
