@@ -2,6 +2,7 @@ using System;
 using System.IO.IsolatedStorage;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using LanvoNia;
 using TimeRecorderSite.Models;
 using Xunit;
@@ -134,12 +135,51 @@ namespace MelneRia.Tests
         }
 
         [Fact]
+        public void Storage_ReleasesItsLockForTheAgentWaitingOnIt()
+        {
+            // The agent's process has the lock open, waiting for it, while the app loads.
+            using (Mutex agent = new Mutex(false, "MelneRia.AppStorage.Mutex"))
+            {
+                NewStorage();
+                bool loaded = false;
+                Thread other = new Thread(() => loaded = new AppStorage(Date).Load());
+                other.Start();
+                other.Join();
+                Assert.True(loaded);
+            }
+        }
+
+        [Fact]
+        public void SyncFolder_AFolderMovedUnderAParentThatArrivesLaterKeepsItsChildrenAndGoals()
+        {
+            AppStorage storage = NewStorage();
+            Folder house = new Folder(Guid.Empty, Folder.FamilyFolderId, "house", false, null, null);
+            storage.SyncFolder(house);
+            storage.SyncFolder(new Folder(Guid.Empty, house.Id, "roof", false, null, null));
+            storage.SyncGoal(new Goal(Guid.Empty, house.Id, Goal.RootGoalId, "fix the roof"));
+            Folder home = new Folder(Guid.Empty, Folder.FamilyFolderId, "home", false, null, null);
+            Folder moved = new Folder(house.Id, home.Id, "house", false, null, null);
+
+            // The delta lists the moved folder before its new parent, so it is retried after it.
+            Assert.False(storage.SyncFolder(moved));
+            Assert.True(storage.SyncFolder(home));
+            Assert.True(storage.SyncFolder(moved));
+
+            Folder family = storage.Folders.Find(Folder.FamilyFolderId);
+            Assert.Equal(new[] { "home" }, family.Children.Select(item => item.Name));
+            Assert.Equal(new[] { "roof" }, family.Children[0].Children.Single().Children.Select(item => item.Name));
+            Assert.Equal(new[] { "fix the roof" }, family.Children[0].Children.Single().Goals.Select(item => item.Description));
+        }
+
+        [Fact]
         public void Recurrence_NextOccurrence()
         {
             // every second week on Monday and Wednesday: from Wednesday 18 March past the week's end
             Assert.Equal(new DateTime(2026, 3, 30), new TaskWeeklyRecurrence(2, RecurrenceDayOfWeek.Monday | RecurrenceDayOfWeek.Wednesday).GetNextOccurrence(new DateTime(2026, 3, 18)));
             // every month on the 31st: February has no 31st
             Assert.Equal(new DateTime(2026, 2, 28), new TaskMonthlyRecurrence(1, 31).GetNextOccurrence(new DateTime(2026, 1, 31)));
+            // every year on 29 February: the next year has no 29 February
+            Assert.Equal(new DateTime(2025, 2, 28), new TaskYearlyRecurrence(1, new DateTime(2024, 2, 29)).GetNextOccurrence(new DateTime(2024, 2, 29)));
             Assert.Equal(DateTimeEx.MaxValue, new TaskRecurrence().GetNextOccurrence(Date));
         }
 

@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Windows;
 
@@ -213,9 +215,8 @@ namespace LanvoNia
         #region Tasks
         public void SyncTasksAsync(string ticket, long timestamp, DateTime startDate, DateTime endDate, int nonce)
         {
-            // ToShortDateString follows the current culture, unlike ToUrlString, so the server
-            // sees a culture-specific date format here.
-            Uri uri = CreateUri(string.Format("SyncTasks?t={0}&ts={1}&sd={2}&ed={3}&n={4}", ticket, timestamp, startDate.ToShortDateString(), endDate.ToShortDateString(), nonce));
+            // Dates go out as yyyy-MM-dd, whatever the phone's culture.
+            Uri uri = CreateUri(string.Format("SyncTasks?t={0}&ts={1}&sd={2}&ed={3}&n={4}", ticket, timestamp, ToUrlString(startDate), ToUrlString(endDate), nonce));
             DoGet<SyncTasksResult>(uri, OnSyncTasks);
         }
 
@@ -400,10 +401,9 @@ namespace LanvoNia
             req.BeginGetResponse(
                 ar =>
                 {
-                    // Only WebException is caught. A non-200 response usually also arrives here as
-                    // a WebException, so 404s can be detected through TimeRecorderServiceUtil. A
-                    // JSON parse error thrown by FromJson is not caught and escapes on the
-                    // callback thread.
+                    // A non-200 response usually arrives here as a WebException, so 404s can be
+                    // detected through TimeRecorderServiceUtil. A JSON parse error thrown by
+                    // FromJson is handed to the handler as well.
                     try
                     {
                         // The response object.
@@ -428,6 +428,10 @@ namespace LanvoNia
                         }
                     }
                     catch (WebException e)
+                    {
+                        handler.Invoke(e, default(T));
+                    }
+                    catch (SerializationException e)
                     {
                         handler.Invoke(e, default(T));
                     }
@@ -574,7 +578,7 @@ namespace LanvoNia
 
         static string ToUrlString(DateTime date)
         {
-            return date.ToString("yyyy-MM-dd");
+            return date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         }
 
         #endregion
