@@ -183,8 +183,7 @@ namespace TimeRecorderSite
         }
 
         /// <summary>
-        /// A date of the query: yyyy-MM-dd, or the short date of the client's culture in SyncTasks;
-        /// null when it does not read.
+        /// A date of the query, as yyyy-MM-dd; null when it does not read.
         /// </summary>
         static DateTime? ParseDate(string date)
         {
