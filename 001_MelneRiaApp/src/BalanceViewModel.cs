@@ -1,4 +1,4 @@
-﻿namespace MelneRiaApp
+namespace MelneRiaApp
 {
     using System;
     using System.Windows.Controls;
