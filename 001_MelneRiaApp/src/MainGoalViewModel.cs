@@ -63,7 +63,7 @@ namespace MelneRiaApp
                         return;
                     }
                 }
-                else if (items[i].Id == parentId)
+                else if (items[i].Id == parentId || items[i].Id == "_" + parentId) // a hidden row's id starts with "_"
                 {
                     parentGoalIndex = items[i].Level;
                 }

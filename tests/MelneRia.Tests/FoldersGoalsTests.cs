@@ -263,10 +263,14 @@ namespace MelneRia.Tests
             DatedFolder(phone, "Beta", "2030-06-30");
 
             // Each folder's new goal takes the first goal of its parent folder as its parent.
-            foreach (string row in new[] { "1 Run 5k", "2 Sprint", "3 Swim" })
-                phone.Do("select FolderListBox " + row.Substring(0, 1), "select FolderPagePivot 2", "appbar New goal",
-                    "type GoalTextBox " + row.Substring(2), "appbar save", "back");
-            string screen = TestStore.Last(phone.Do("select MainPivot 3"));
+            Action<int, string> newGoal = (row, title) => phone.Do("select MainPivot 2", "select FolderListBox " + row,
+                "select FolderPagePivot 2", "appbar New goal", "type GoalTextBox " + title, "appbar save", "back");
+            newGoal(1, "Run 5k");
+            // The filter hides Run 5k (not active today) as Sprint comes under it.
+            phone.Do("select MainPivot 3", "appbar Filter");
+            newGoal(2, "Sprint");
+            newGoal(3, "Swim");
+            string screen = TestStore.Last(phone.Do("select MainPivot 3", "appbar Filter"));
             Assert.Matches(@"1: Get fit\r?\n.*2: Run 5k\r?\n.*3: Sprint\r?\n.*4: Swim\r?\n.*5: family", screen);
         }
 
