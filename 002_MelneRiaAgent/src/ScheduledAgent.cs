@@ -124,22 +124,21 @@ namespace MelneRiaAgent
 
         private DateTime GetLastSyncDateTime(DateTime defaultValue)
         {
-            long t1, t2;
-            _appData.ReadBackgroundAgentInfo(out t1, out t2, false);
-            long t = Math.Max(t1, t2);
+            long foldersSyncTime, tasksSyncTime;
+            _appData.ReadBackgroundAgentInfo(out foldersSyncTime, out tasksSyncTime, false);
+            long lastSyncTime = Math.Max(foldersSyncTime, tasksSyncTime);
             // Zero or negative ticks mean no sync was recorded; the later of the folder and task
             // times counts.
-            return t <= 0 ? defaultValue : new DateTime(t);
+            return lastSyncTime <= 0 ? defaultValue : new DateTime(lastSyncTime);
         }
 
         private void UpdateTile()
         {
             TileNotificationRequest req = new TileNotificationRequest(_appSettings.Ticket, _appData);
-            int type = _appSettings.TileDisplayType;
             int today = _appSettings.TodayTasksCount;
             int overdue = _appSettings.OverdueTasksCount;
             Guid todayId = _appSettings.TodayTaskId;
-            req.UpdateTile(type, "MelneRia", ref today, ref overdue, ref todayId);
+            req.UpdateTile(_appSettings.TileDisplayType, "MelneRia", ref today, ref overdue, ref todayId);
         }
 
         /// <summary>
