@@ -13,7 +13,7 @@ namespace MelneRiaApp
         private string m_categoryId;
         private string m_name;
         private string m_dateRange;
-        private DateTime m_isLocal;
+        private DateTime m_localChangeTime;
 
         public string Id
         {
@@ -104,20 +104,20 @@ namespace MelneRiaApp
         }
 
         /// <summary>
-        /// Despite its name this holds a time stamp, not a flag; it is copied from Folder.IsLocal.
+        /// When the folder was changed here and not yet confirmed; copied from Folder.IsLocal.
         /// </summary>
-        public DateTime IsLocal
+        public DateTime LocalChangeTime
         {
             get
             {
-                return m_isLocal;
+                return m_localChangeTime;
             }
             set
             {
-                if (m_isLocal != value)
+                if (m_localChangeTime != value)
                 {
-                    m_isLocal = value;
-                    NotifyPropertyChanged("IsLocal");
+                    m_localChangeTime = value;
+                    NotifyPropertyChanged("LocalChangeTime");
                 }
             }
         }

@@ -121,7 +121,7 @@ namespace MelneRiaApp
                            Id = folder.Id.ToString(),
                            Name = ToWhitespace(depth) + folder.Name,
                            DateRange = ToDateRange(folder),
-                           IsLocal = folder.IsLocal
+                           LocalChangeTime = folder.IsLocal
                        };
         }
 

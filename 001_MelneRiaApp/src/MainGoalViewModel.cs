@@ -20,7 +20,7 @@ namespace MelneRiaApp
         private string m_id;
         private int m_level;
         private string m_title;      // Description
-        private DateTime m_isLocal;
+        private DateTime m_localChangeTime;
 
         public string Folder { get { return m_folder; } set { if (m_folder != value) { m_folder = value; NotifyPropertyChanged("Folder"); } } }
         public Guid FolderId { get { return m_folderId; } set { if (m_folderId != value) { m_folderId = value; NotifyPropertyChanged("FolderId"); } } }
@@ -28,7 +28,7 @@ namespace MelneRiaApp
         public string Id { get { return m_id; } set { if (m_id != value) { m_id = value; NotifyPropertyChanged("Id"); NotifyPropertyChanged("GoalVisibility"); } } }
         public int Level { get { return m_level; } set { if (m_level != value) { m_level = value; NotifyPropertyChanged("Level"); } } }
         public string Title { get { return m_title; } set { if (m_title != value) { m_title = value; NotifyPropertyChanged("Title"); } } }
-        public DateTime IsLocal { get { return m_isLocal; } set { if (m_isLocal != value) { m_isLocal = value; NotifyPropertyChanged("IsLocal"); } } }
+        public DateTime LocalChangeTime { get { return m_localChangeTime; } set { if (m_localChangeTime != value) { m_localChangeTime = value; NotifyPropertyChanged("LocalChangeTime"); } } }
         // Visible for a folder header row; a goal row shows unless a filter put "_" in front of its Id.
         public Visibility CategoryVisibility { get { return string.IsNullOrEmpty(m_categoryId) ? Visibility.Collapsed : Visibility.Visible; } }
         public Visibility GoalVisibility { get { return string.IsNullOrEmpty(m_id) || m_id.StartsWith("_") ? Visibility.Collapsed : Visibility.Visible; } }
@@ -128,7 +128,7 @@ namespace MelneRiaApp
 
         private static MainGoalViewModel CreateMainGoalViewModel(Goal goal, int level, FolderCollection folderCollection)
         {
-            return new MainGoalViewModel() { Id = goal.Id.ToString(), Folder = folderCollection[goal.FolderId].Name, FolderId = goal.FolderId, Level = level, Title = goal.Description, IsLocal = goal.IsLocal };
+            return new MainGoalViewModel() { Id = goal.Id.ToString(), Folder = folderCollection[goal.FolderId].Name, FolderId = goal.FolderId, Level = level, Title = goal.Description, LocalChangeTime = goal.IsLocal };
         }
     }
 }

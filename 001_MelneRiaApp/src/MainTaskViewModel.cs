@@ -35,7 +35,7 @@ namespace MelneRiaApp
         private Int32 m_todayOrder;
         private Int32 m_type;
         private Int32 m_order;
-        private DateTime m_isLocal;
+        private DateTime m_localChangeTime;
 
         public MainTaskViewModel()
         {
@@ -76,7 +76,7 @@ namespace MelneRiaApp
             String id, String folder, String title, 
             String line1, String line2, Int32 priority, 
             Double timeSpentToday, Double timeBudget, Boolean completed, Guid recurrenceParent, 
-            Int32 type, DateTime isLocal, String orderKey, Int32 todayOrder)
+            Int32 type, DateTime localChangeTime, String orderKey, Int32 todayOrder)
         {
             m_id = id;
             m_folder = folder;
@@ -89,7 +89,7 @@ namespace MelneRiaApp
             m_completed = completed;
             m_recurrenceParent = recurrenceParent;
             m_type = type; 
-            m_isLocal = isLocal; 
+            m_localChangeTime = localChangeTime; 
             m_todayOrder = todayOrder; 
             OrderKey = orderKey;
         }
@@ -361,18 +361,18 @@ namespace MelneRiaApp
             }
         }
 
-        public DateTime IsLocal
+        public DateTime LocalChangeTime
         {
             get
             {
-                return m_isLocal;
+                return m_localChangeTime;
             }
             set
             {
-                if (m_isLocal != value)
+                if (m_localChangeTime != value)
                 {
-                    m_isLocal = value;
-                    NotifyPropertyChanged("IsLocal");
+                    m_localChangeTime = value;
+                    NotifyPropertyChanged("LocalChangeTime");
                 }
             }
         }

@@ -238,7 +238,7 @@ namespace MelneRiaApp
             item.Completed = task.IsCompleted;
             item.RecurrenceParent = task.RecurrenceParent;
             item.Type = GetType(task);
-            item.IsLocal = task.IsLocal;
+            item.LocalChangeTime = task.IsLocal;
             item.OrderKey = ToTaskOrderKey(task);
         }
 
