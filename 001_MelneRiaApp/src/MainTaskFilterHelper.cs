@@ -100,7 +100,7 @@ namespace MelneRiaApp
                 if (_showRecentTasks)
                 {
                     // Recent means every row except type 4, tasks starting a week or more ahead.
-                    if (task.Type != 4)
+                    if (task.Type != MainTaskViewModel.TYPE_NEW)
                     {
                         ShowTask(task);
                     }
@@ -132,7 +132,7 @@ namespace MelneRiaApp
                 if (_showOverdueTasks)
                 {
                     // Overdue here also includes tasks due today (type 2).
-                    if (task.Type == 1 || task.Type == 2)
+                    if (task.Type == MainTaskViewModel.TYPE_OVERDUE || task.Type == MainTaskViewModel.TYPE_DUE)
                     {
                         ShowTask(task);
                     }
@@ -164,7 +164,7 @@ namespace MelneRiaApp
                 if (_showFutureTasks)
                 {
                     // Exact opposite of the overdue filter: everything but types 1 and 2.
-                    if (task.Type != 1 && task.Type != 2)
+                    if (task.Type != MainTaskViewModel.TYPE_OVERDUE && task.Type != MainTaskViewModel.TYPE_DUE)
                     {
                         ShowTask(task);
                     }

@@ -349,16 +349,16 @@ namespace MelneRiaApp
                 if (task.StartDate.ToLocalTime() > DateTime.Today)
                 {
                     if ((task.StartDate.ToLocalTime() - DateTime.Today).TotalDays >= 7)
-                        return 4;
-                    return 3;
+                        return MainTaskViewModel.TYPE_NEW;
+                    return MainTaskViewModel.TYPE_NEW_WEEK;
                 }
 
                 if (task.EndDate.ToLocalTime() == DateTime.Today)
-                    return 2;
-                return 0;
+                    return MainTaskViewModel.TYPE_DUE;
+                return MainTaskViewModel.TYPE_NONE;
             }
 
-            return 1;
+            return MainTaskViewModel.TYPE_OVERDUE;
         }
 
         private static string ToString(DateTime date)
