@@ -45,7 +45,7 @@ namespace MelneRiaApp
 
                     if (found)
                     {
-                        items.Insert(i, CreateMainFolderViewModel(newFolder, whitespaces.Length/2));
+                        items.Insert(i, CreateMainFolderViewModel(newFolder, whitespaces.Length/WHITESPACES));
                         return;
                     }
                     continue;
@@ -66,7 +66,7 @@ namespace MelneRiaApp
                     {
                         w++;
                     }
-                    whitespaces = ToWhitespace(w / WHITESPACES + 1); ;
+                    whitespaces = ToWhitespace(w / WHITESPACES + 1);
                 }
             }
 
