@@ -59,14 +59,14 @@ namespace MelneRiaApp
 
                 if (items[i].Id == categoryId || items[i].Id == "_" + categoryId)
                 {
-                    int w = 0;
+                    int indent = 0;
                     // Parent indent depth: 4 leading spaces means depth 2, so children get depth 3
                     // (6 spaces).
-                    while (items[i].Name[w] == ' ')
+                    while (items[i].Name[indent] == ' ')
                     {
-                        w++;
+                        indent++;
                     }
-                    whitespaces = ToWhitespace(w / WHITESPACES + 1);
+                    whitespaces = ToWhitespace(indent / WHITESPACES + 1);
                 }
             }
 
@@ -154,10 +154,10 @@ namespace MelneRiaApp
         /// <summary>
         /// Two spaces per depth level: depth 3 gives 6 spaces.
         /// </summary>
-        private static string ToWhitespace(int num)
+        private static string ToWhitespace(int depth)
         {
             StringBuilder sb = new StringBuilder();
-            for (int i = 0; i < num*WHITESPACES; i++)
+            for (int i = 0; i < depth*WHITESPACES; i++)
             {
                 sb.Append(' ');
             }
