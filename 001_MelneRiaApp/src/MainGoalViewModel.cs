@@ -48,33 +48,33 @@ namespace MelneRiaApp
             DateTime goalDateBeingInserted = ToGoalOrderKey(newGoal, folderCollection);
             // -2 means the parent row has not been found yet; -1 means the parent is a root folder
             // header; 0 or more is the parent goal's level.
-            int parentGoalIndex = -2;
+            int parentGoalLevel = -2;
             for (int i = 0; i < items.Count; i++)
             {
-                if (parentGoalIndex > -2)
+                if (parentGoalLevel > -2)
                 {
                     // A root goal goes before the next folder header; a child goes before the next
                     // row at the parent's level or shallower, or the first sibling with an earlier
                     // end date (deeper rows are the siblings' own children).
-                    if ((parentGoalIndex == -1 && !string.IsNullOrEmpty(items[i].CategoryId)) || // goal at root level
-                        (parentGoalIndex >= 0 && (items[i].Level <= parentGoalIndex || items[i].Level == parentGoalIndex + 1 && DateTime.Compare(goalDateBeingInserted, ToGoalOrderKey(items[i].FolderId, folderCollection)) > 0)))
+                    if ((parentGoalLevel == -1 && !string.IsNullOrEmpty(items[i].CategoryId)) || // goal at root level
+                        (parentGoalLevel >= 0 && (items[i].Level <= parentGoalLevel || items[i].Level == parentGoalLevel + 1 && DateTime.Compare(goalDateBeingInserted, ToGoalOrderKey(items[i].FolderId, folderCollection)) > 0)))
                     {
-                        items.Insert(i, CreateMainGoalViewModel(newGoal, parentGoalIndex == -1 ? 0 : parentGoalIndex + 1, folderCollection));
+                        items.Insert(i, CreateMainGoalViewModel(newGoal, parentGoalLevel == -1 ? 0 : parentGoalLevel + 1, folderCollection));
                         return;
                     }
                 }
                 else if (items[i].Id == parentId || items[i].Id == "_" + parentId) // a hidden row's id starts with "_"
                 {
-                    parentGoalIndex = items[i].Level;
+                    parentGoalLevel = items[i].Level;
                 }
                 else if (folderParentId != null && items[i].CategoryId == folderParentId)
                 {
-                    parentGoalIndex = -1;
+                    parentGoalLevel = -1;
                 }
             }
 
             // An edited goal whose position was not found is not re-added here.
-            if (prevGoal == null) items.Add(CreateMainGoalViewModel(newGoal, parentGoalIndex == -1 ? 0 : parentGoalIndex + 1, folderCollection)); // append at the end
+            if (prevGoal == null) items.Add(CreateMainGoalViewModel(newGoal, parentGoalLevel == -1 ? 0 : parentGoalLevel + 1, folderCollection)); // append at the end
         }
 
         public static void Process(ObservableCollection<MainGoalViewModel> items, GoalCollection goalCollection, FolderCollection folderCollection)
