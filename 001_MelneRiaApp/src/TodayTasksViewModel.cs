@@ -43,21 +43,21 @@ namespace MelneRiaApp
             bool reload = (Date != date);
             if (reload)
             {
-                TodayTasks goalCollection;
-                if (isToday) goalCollection = App.TodayTasks; // since this doesn't have date info, it updates everytime app.xaml.cs raises the property changed (used for the toast dialog to remove completed tasks)
+                TodayTasks todayTasks;
+                if (isToday) todayTasks = App.TodayTasks; // since this doesn't have date info, it updates everytime app.xaml.cs raises the property changed (used for the toast dialog to remove completed tasks)
                 else
                 {
                     // Tomorrow's tasks are fetched once and kept; a null result stays null, so a
                     // later save creates rather than updates.
                     if (TomorrowTasks == null) TomorrowTasks = App.GetTodayTasks(date); // try retrieving tomorrow's tasks
-                    goalCollection = TomorrowTasks;
+                    todayTasks = TomorrowTasks;
                 }
 
                 // Update local cached order values. If the collection is null then all 6 cached order values will be empty ids.
                 CurrentTodayTasks.Clear(); // all ids are legal.
                 // Ids whose task is no longer in App.TaskCollection are dropped, which shifts the
                 // remaining tasks up to earlier slots.
-                if (goalCollection != null) foreach (Guid id in goalCollection.SixTaskIds) if (App.TaskCollection.ContainsKey(id)) CurrentTodayTasks.Add(id); // ignore unknown ids
+                if (todayTasks != null) foreach (Guid id in todayTasks.SixTaskIds) if (App.TaskCollection.ContainsKey(id)) CurrentTodayTasks.Add(id); // ignore unknown ids
                 // Pads to six so that UpdateTodayOrder can index any slot from 0 to 5 without
                 // range checks.
                 for (int i = CurrentTodayTasks.Count; i < 6; i++) CurrentTodayTasks.Add(Guid.Empty); // pad empty ids
@@ -70,9 +70,9 @@ namespace MelneRiaApp
             {
                 // Maps each chosen task id to its 1-based slot, for example slots [a, Empty, b,
                 // ...] give a→1 and b→3.
-                Dictionary<Guid, int> tasks = new Dictionary<Guid, int>(CurrentTodayTasks.Count);
-                for (int i = 0; i < CurrentTodayTasks.Count; i++) if (CurrentTodayTasks[i] != Guid.Empty) tasks.Add(CurrentTodayTasks[i], i + 1);
-                MainTaskViewModelUtil.Process(TaskItems, App.FolderCollection, App.TaskCategoryCollection, tasks, false);
+                Dictionary<Guid, int> todayTasksOrder = new Dictionary<Guid, int>(CurrentTodayTasks.Count);
+                for (int i = 0; i < CurrentTodayTasks.Count; i++) if (CurrentTodayTasks[i] != Guid.Empty) todayTasksOrder.Add(CurrentTodayTasks[i], i + 1);
+                MainTaskViewModelUtil.Process(TaskItems, App.FolderCollection, App.TaskCategoryCollection, todayTasksOrder, false);
             }
             else
             {
@@ -88,10 +88,10 @@ namespace MelneRiaApp
         {
             Guid id = new Guid(item);
             int idx = CurrentTodayTasks.IndexOf(id);
-            int lastEmpty = CurrentTodayTasks.IndexOf(Guid.Empty);
+            int firstEmpty = CurrentTodayTasks.IndexOf(Guid.Empty);
             // A task not yet chosen goes to the first free slot, or to slot 6 if all are taken; a
             // task already chosen gets order 0, which removes it.
-            UpdateTodayOrder(id, idx == -1 ? (lastEmpty == -1 ? 6 : lastEmpty + 1) : 0);
+            UpdateTodayOrder(id, idx == -1 ? (firstEmpty == -1 ? 6 : firstEmpty + 1) : 0);
         }
 
         public void UpdateTodayOrder(Guid id, int todayOrder)
@@ -145,11 +145,11 @@ namespace MelneRiaApp
         {
             // Picks the stored collection matching the view's date to decide between create and
             // update on the server.
-            TodayTasks goalCollection = (Date == App.Date) ? App.TodayTasks : TomorrowTasks;
-            TodayTasks newGoalCollection = new TodayTasks(Date, CurrentTodayTasks.ToArray());
+            TodayTasks todayTasks = (Date == App.Date) ? App.TodayTasks : TomorrowTasks;
+            TodayTasks newTodayTasks = new TodayTasks(Date, CurrentTodayTasks.ToArray());
             TodayTasksRequest request = new TodayTasksRequest(SaveDataCompleteSuccessfully, App.AppSettings.Ticket, App.AppData);
-            if (goalCollection == null) request.Create(newGoalCollection, false);
-            else request.Update(newGoalCollection, false);
+            if (todayTasks == null) request.Create(newTodayTasks, false);
+            else request.Update(newTodayTasks, false);
         }
 
         private void SetTodayOrder()
