@@ -355,7 +355,7 @@ namespace MelneRiaApp
                 int numberOfCompletedTasks;
                 // Looks back 3 weeks (21 days) from App.Date; start returns as the earliest date
                 // actually counted.
-                BalanceViewModelUtil.GetTasksStat(App.TaskCategoryCollection[id], App.Date.AddDays(-(double)3 * 7), App.Date, ref start, out timeBudget, out timeSpent, out numberOfCompletedTasks);
+                BalanceViewModelUtil.GetTasksStat(App.TaskCategoryCollection[id], App.Date.AddDays(-3 * 7), App.Date, ref start, out timeBudget, out timeSpent, out numberOfCompletedTasks);
                 // Counts days inclusively, e.g. start 10 days back gives 11 days.
                 double workingDays = Math.Ceiling((App.Date - start).TotalDays) + 1;
                 // Share of the 21-day window covered, e.g. 11 days gives about 0.52.
@@ -369,7 +369,7 @@ namespace MelneRiaApp
                 this.TimeGoal = GetGoal(id, App.Balance);
                 this.TimeGoalMax = this.TimeGoal * 2;
                 // Percent of goal: the logged minutes over the minute goal; with no goal it is 0.
-                this.TimeSpentVsGoal = goalTimeSpentForPeriod > 0 ? (int)((double)timeSpent / goalTimeSpentForPeriod * 100) : 0;
+                this.TimeSpentVsGoal = goalTimeSpentForPeriod > 0 ? (int)(timeSpent / goalTimeSpentForPeriod * 100) : 0;
                 // Average hours per week over the covered days, e.g. 6300 min over 11 days is 105
                 // h / 1.57, about 66.
                 this.TimeBudget = (int)((double)timeBudget / 60 / workingWeeksFor1Week);
