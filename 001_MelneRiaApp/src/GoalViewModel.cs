@@ -43,22 +43,22 @@ namespace MelneRiaApp
             LoadParentGoals(goal.FolderId);
         }
 
-        public void LoadData(Guid fid, Guid pid)
+        public void LoadData(Guid folderId, Guid parentId)
         {
             // do not clear from ParentGoals (otherwise listpicker will not navigate properly)
             Id = Guid.Empty;
-            ParentId = pid;
+            ParentId = parentId;
             Title = string.Empty;
             HasChildren = false;
-            LoadParentGoals(fid);
+            LoadParentGoals(folderId);
         }
 
-        public void LoadParentGoals(Guid fid)
+        public void LoadParentGoals(Guid folderId)
         {
             ParentGoals.Clear();
 
-            Folder folder = App.FolderCollection[fid];
-            ParentFolderId = fid;
+            Folder folder = App.FolderCollection[folderId];
+            ParentFolderId = folderId;
             ParentFolderName = folder.Name;
             // Folders directly under the root have no parent goals, so the list stays empty.
             if (folder.ParentId != Folder.RootFolderId)
