@@ -277,8 +277,7 @@ namespace MelneRiaApp
 
                     MainTaskViewModelUtil.Process(SixTaskItems, App.FolderCollection, App.TaskCollection, App.TodayTasks);
 
-                    // The cast picks the overload that takes a dictionary argument for null.
-                    MainTaskViewModelUtil.Process(TaskItems, App.FolderCollection, App.TaskCategoryCollection, (Dictionary<Guid, int>)null, false);
+                    MainTaskViewModelUtil.Process(TaskItems, App.FolderCollection, App.TaskCategoryCollection, null, false);
                 }
 
                 if (loadFolders)

@@ -647,7 +647,7 @@ namespace MelneRiaApp
         public void DeleteDataAsync()
         {
             Boolean offline = false;
-            TaskRequest request = new TaskRequest((Request.CompletedHandler)SaveDataCompleteSuccessfully, App.AppSettings.Ticket, App.AppData);
+            TaskRequest request = new TaskRequest(SaveDataCompleteSuccessfully, App.AppSettings.Ticket, App.AppData);
             request.Delete(_taskId, offline);
         }
 
