@@ -43,7 +43,7 @@ namespace MelneRiaApp
         /// Lists each system folder present as a header row followed by its tasks; folders are
         /// visited in Folder.SystemFolderId order.
         /// </summary>
-        public static void Process(ObservableCollection<MainTaskViewModel> items, FolderCollection folderCollection, TaskCategoryCollection taskCollection, Dictionary<Guid, int> todayTasksOrder, bool showCompletedTasks)
+        public static void Process(ObservableCollection<MainTaskViewModel> items, FolderCollection folderCollection, TaskCategoryCollection taskCategoryCollection, Dictionary<Guid, int> todayTasksOrder, bool showCompletedTasks)
         {
             items.Clear();
             foreach (var systemFolderId in Folder.SystemFolderId)
@@ -53,7 +53,7 @@ namespace MelneRiaApp
                     var folder = folderCollection[systemFolderId];
                     items.Add(new MainTaskViewModel(folder.Id.ToString(), folder.Name));
 
-                    ProcessTasks(items, taskCollection[systemFolderId], folderCollection, todayTasksOrder, showCompletedTasks, true);
+                    ProcessTasks(items, taskCategoryCollection[systemFolderId], folderCollection, todayTasksOrder, showCompletedTasks, true);
                 }
             }
         }
