@@ -20,7 +20,7 @@ namespace MelneRiaApp
         private string m_id;
         private int m_level;
         private string m_title;      // Description
-        private DateTime m_isLocal;
+        private DateTime m_localChangeTime;
 
         public string Folder { get { return m_folder; } set { if (m_folder != value) { m_folder = value; NotifyPropertyChanged("Folder"); } } }
         public Guid FolderId { get { return m_folderId; } set { if (m_folderId != value) { m_folderId = value; NotifyPropertyChanged("FolderId"); } } }
@@ -28,7 +28,7 @@ namespace MelneRiaApp
         public string Id { get { return m_id; } set { if (m_id != value) { m_id = value; NotifyPropertyChanged("Id"); NotifyPropertyChanged("GoalVisibility"); } } }
         public int Level { get { return m_level; } set { if (m_level != value) { m_level = value; NotifyPropertyChanged("Level"); } } }
         public string Title { get { return m_title; } set { if (m_title != value) { m_title = value; NotifyPropertyChanged("Title"); } } }
-        public DateTime IsLocal { get { return m_isLocal; } set { if (m_isLocal != value) { m_isLocal = value; NotifyPropertyChanged("IsLocal"); } } }
+        public DateTime LocalChangeTime { get { return m_localChangeTime; } set { if (m_localChangeTime != value) { m_localChangeTime = value; NotifyPropertyChanged("LocalChangeTime"); } } }
         // Visible for a folder header row; a goal row shows unless a filter put "_" in front of its Id.
         public Visibility CategoryVisibility { get { return string.IsNullOrEmpty(m_categoryId) ? Visibility.Collapsed : Visibility.Visible; } }
         public Visibility GoalVisibility { get { return string.IsNullOrEmpty(m_id) || m_id.StartsWith("_") ? Visibility.Collapsed : Visibility.Visible; } }
@@ -48,33 +48,33 @@ namespace MelneRiaApp
             DateTime goalDateBeingInserted = ToGoalOrderKey(newGoal, folderCollection);
             // -2 means the parent row has not been found yet; -1 means the parent is a root folder
             // header; 0 or more is the parent goal's level.
-            int parentGoalIndex = -2;
+            int parentGoalLevel = -2;
             for (int i = 0; i < items.Count; i++)
             {
-                if (parentGoalIndex > -2)
+                if (parentGoalLevel > -2)
                 {
                     // A root goal goes before the next folder header; a child goes before the next
                     // row at the parent's level or shallower, or the first sibling with an earlier
                     // end date (deeper rows are the siblings' own children).
-                    if ((parentGoalIndex == -1 && !string.IsNullOrEmpty(items[i].CategoryId)) || // goal at root level
-                        (parentGoalIndex >= 0 && (items[i].Level <= parentGoalIndex || items[i].Level == parentGoalIndex + 1 && DateTime.Compare(goalDateBeingInserted, ToGoalOrderKey(items[i].FolderId, folderCollection)) > 0)))
+                    if ((parentGoalLevel == -1 && !string.IsNullOrEmpty(items[i].CategoryId)) || // goal at root level
+                        (parentGoalLevel >= 0 && (items[i].Level <= parentGoalLevel || items[i].Level == parentGoalLevel + 1 && DateTime.Compare(goalDateBeingInserted, ToGoalOrderKey(items[i].FolderId, folderCollection)) > 0)))
                     {
-                        items.Insert(i, CreateMainGoalViewModel(newGoal, parentGoalIndex == -1 ? 0 : parentGoalIndex + 1, folderCollection));
+                        items.Insert(i, CreateMainGoalViewModel(newGoal, parentGoalLevel == -1 ? 0 : parentGoalLevel + 1, folderCollection));
                         return;
                     }
                 }
                 else if (items[i].Id == parentId || items[i].Id == "_" + parentId) // a hidden row's id starts with "_"
                 {
-                    parentGoalIndex = items[i].Level;
+                    parentGoalLevel = items[i].Level;
                 }
                 else if (folderParentId != null && items[i].CategoryId == folderParentId)
                 {
-                    parentGoalIndex = -1;
+                    parentGoalLevel = -1;
                 }
             }
 
             // An edited goal whose position was not found is not re-added here.
-            if (prevGoal == null) items.Add(CreateMainGoalViewModel(newGoal, parentGoalIndex == -1 ? 0 : parentGoalIndex + 1, folderCollection)); // append at the end
+            if (prevGoal == null) items.Add(CreateMainGoalViewModel(newGoal, parentGoalLevel == -1 ? 0 : parentGoalLevel + 1, folderCollection)); // append at the end
         }
 
         public static void Process(ObservableCollection<MainGoalViewModel> items, GoalCollection goalCollection, FolderCollection folderCollection)
@@ -128,7 +128,7 @@ namespace MelneRiaApp
 
         private static MainGoalViewModel CreateMainGoalViewModel(Goal goal, int level, FolderCollection folderCollection)
         {
-            return new MainGoalViewModel() { Id = goal.Id.ToString(), Folder = folderCollection[goal.FolderId].Name, FolderId = goal.FolderId, Level = level, Title = goal.Description, IsLocal = goal.IsLocal };
+            return new MainGoalViewModel() { Id = goal.Id.ToString(), Folder = folderCollection[goal.FolderId].Name, FolderId = goal.FolderId, Level = level, Title = goal.Description, LocalChangeTime = goal.IsLocal };
         }
     }
 }

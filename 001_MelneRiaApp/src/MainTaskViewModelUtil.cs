@@ -43,7 +43,7 @@ namespace MelneRiaApp
         /// Lists each system folder present as a header row followed by its tasks; folders are
         /// visited in Folder.SystemFolderId order.
         /// </summary>
-        public static void Process(ObservableCollection<MainTaskViewModel> items, FolderCollection folderCollection, TaskCategoryCollection taskCollection, Dictionary<Guid, int> todayTasksOrder, bool showCompletedTasks)
+        public static void Process(ObservableCollection<MainTaskViewModel> items, FolderCollection folderCollection, TaskCategoryCollection taskCategoryCollection, Dictionary<Guid, int> todayTasksOrder, bool showCompletedTasks)
         {
             items.Clear();
             foreach (var systemFolderId in Folder.SystemFolderId)
@@ -53,7 +53,7 @@ namespace MelneRiaApp
                     var folder = folderCollection[systemFolderId];
                     items.Add(new MainTaskViewModel(folder.Id.ToString(), folder.Name));
 
-                    ProcessTasks(items, taskCollection[systemFolderId], folderCollection, todayTasksOrder, showCompletedTasks, true);
+                    ProcessTasks(items, taskCategoryCollection[systemFolderId], folderCollection, todayTasksOrder, showCompletedTasks, true);
                 }
             }
         }
@@ -238,7 +238,7 @@ namespace MelneRiaApp
             item.Completed = task.IsCompleted;
             item.RecurrenceParent = task.RecurrenceParent;
             item.Type = GetType(task);
-            item.IsLocal = task.IsLocal;
+            item.LocalChangeTime = task.IsLocal;
             item.OrderKey = ToTaskOrderKey(task);
         }
 
@@ -349,16 +349,16 @@ namespace MelneRiaApp
                 if (task.StartDate.ToLocalTime() > DateTime.Today)
                 {
                     if ((task.StartDate.ToLocalTime() - DateTime.Today).TotalDays >= 7)
-                        return 4;
-                    return 3;
+                        return MainTaskViewModel.TYPE_NEW;
+                    return MainTaskViewModel.TYPE_NEW_WEEK;
                 }
 
                 if (task.EndDate.ToLocalTime() == DateTime.Today)
-                    return 2;
-                return 0;
+                    return MainTaskViewModel.TYPE_DUE;
+                return MainTaskViewModel.TYPE_NONE;
             }
 
-            return 1;
+            return MainTaskViewModel.TYPE_OVERDUE;
         }
 
         private static string ToString(DateTime date)
