@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using LanvoNia;
-using System.Collections.Generic;
 
 namespace MelneRiaApp
 {
