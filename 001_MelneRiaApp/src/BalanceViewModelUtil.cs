@@ -128,8 +128,8 @@ namespace MelneRiaApp
                     timeBudget += task.TimeBudget;
                 }
 
-                if (DateTimeEx.CompreTo(task.CompletedDate, startDate) >= 0 &&
-                    DateTimeEx.CompreTo(task.CompletedDate, endDate) <= 0)
+                if (DateTimeEx.CompareTo(task.CompletedDate, startDate) >= 0 &&
+                    DateTimeEx.CompareTo(task.CompletedDate, endDate) <= 0)
                 {
                     tasksCompleted += 1;
                 }

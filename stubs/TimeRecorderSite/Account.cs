@@ -199,7 +199,7 @@ namespace TimeRecorderSite
             if (result.IsFullSync)
             {
                 result.Tasks = _tasks.Values.Select(item => item.Item)
-                    .Where(item => !item.IsDeleted && (!item.IsCompleted || startDate == null || DateTimeEx.CompreTo(item.CompletedDate, startDate.Value) >= 0)).ToList();
+                    .Where(item => !item.IsDeleted && (!item.IsCompleted || startDate == null || DateTimeEx.CompareTo(item.CompletedDate, startDate.Value) >= 0)).ToList();
                 result.TodayTasks = _todayTasks.Values.Select(item => item.Item).Where(item => !item.IsDeleted).ToList();
                 result.Balance = _balance.Item;
             }

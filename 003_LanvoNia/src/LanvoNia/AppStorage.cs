@@ -477,7 +477,7 @@ namespace LanvoNia
             {
                 // Only tasks completed before the given date move to the archive. Tasks completed
                 // on that date, or later, stay in Tasks.txt.
-                if (task.IsCompleted && DateTimeEx.CompreTo(task.CompletedDate, _date) < 0)
+                if (task.IsCompleted && DateTimeEx.CompareTo(task.CompletedDate, _date) < 0)
                 {
                     // Keep the task only if it is not too old
                     bool store_task = StoreTask(task);

@@ -28,7 +28,7 @@ namespace LanvoNia
         /// Compares the calendar days of two dates, both taken in local time: less than zero when
         /// a falls before b, zero on the same day, greater than zero after.
         /// </summary>
-        public static int CompreTo(DateTime a, DateTime b)
+        public static int CompareTo(DateTime a, DateTime b)
         {
             return ToLocal(a).Date.CompareTo(ToLocal(b).Date);
         }
@@ -38,7 +38,7 @@ namespace LanvoNia
         /// </summary>
         public static bool Equals(DateTime a, DateTime b)
         {
-            return CompreTo(a, b) == 0;
+            return CompareTo(a, b) == 0;
         }
 
         private static DateTime ToLocal(DateTime date)
