@@ -100,7 +100,7 @@ namespace MelneRia.Tests
             Task task = TestStore.NewTask("dig", folder.Id);
             TodayTasks picks = new TodayTasks(Date, new[] { task.Id, Guid.Empty, Guid.Empty, Guid.Empty, Guid.Empty, Guid.Empty });
             storage.ModifyFolder(folder, true);
-            storage.ModifyTodayTask(picks, true);
+            storage.ModifyTodayTasks(picks, true);
             storage.ModifyTask(task, true);
 
             Assert.Equal(new object[] { folder, picks, task }, storage.GetModifiedObjects().Select(item => item.Yours));

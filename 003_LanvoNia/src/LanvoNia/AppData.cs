@@ -482,9 +482,9 @@ namespace LanvoNia
             return false;
         }
 
-        public Boolean ModifyTodayTask(TodayTasks todayTasks, Boolean isNew)
+        public Boolean ModifyTodayTasks(TodayTasks todayTasks, Boolean isNew)
         {
-            if (AppStorage.ModifyTodayTask(todayTasks, isNew))
+            if (AppStorage.ModifyTodayTasks(todayTasks, isNew))
             {
                 // Picks for other dates are stored but leave the in-memory view unchanged.
                 if (todayTasks.Date == this.Date)

@@ -592,7 +592,7 @@ namespace LanvoNia
             return result;
         }
 
-        public bool ModifyTodayTask(TodayTasks todayTasks, bool isNew)
+        public bool ModifyTodayTasks(TodayTasks todayTasks, bool isNew)
         {
             var result = _appData.Modify(todayTasks, isNew);
             SaveModified();

@@ -98,7 +98,7 @@ namespace LanvoNia
 
         private bool ModifyTodayTasks(TodayTasks todayTasks, bool isNew)
         {
-            return AppData.ModifyTodayTask(todayTasks, isNew);
+            return AppData.ModifyTodayTasks(todayTasks, isNew);
         }
 
         /// <summary>
