@@ -100,7 +100,7 @@ namespace TimeRecorderSite.Models
             if (dayOfWeek < 6)
             {
                 dt = dt.AddDays(1);
-                dtNext = GetNextOccurenceThisWeek(dt);
+                dtNext = GetNextOccurrenceThisWeek(dt);
                 if (dtNext != DateTimeEx.MaxValue)
                 {
                     return dtNext;
@@ -118,11 +118,11 @@ namespace TimeRecorderSite.Models
             dt = dt.AddDays(nextDay);
 
             // get first day of week for new week
-            return GetNextOccurenceThisWeek(dt);
+            return GetNextOccurrenceThisWeek(dt);
         }
 
-        // get next occurence in week for the day in dt
-        private DateTime GetNextOccurenceThisWeek(DateTime dt)
+        // get next occurrence in week for the day in dt
+        private DateTime GetNextOccurrenceThisWeek(DateTime dt)
         {
             // Only the chosen days from this day of the week to Saturday are kept.
             RecurrenceDayOfWeek nextDaysOfWeek = GetNextDaysOfWeek(dt.DayOfWeek);
@@ -139,7 +139,7 @@ namespace TimeRecorderSite.Models
             return DateTimeEx.MaxValue;
         }
 
-        // get next day of reccurrence for day
+        // get next day of recurrence for day
         private RecurrenceDayOfWeek GetNextDaysOfWeek(DayOfWeek dayOfWeek)
         {
             // Shifting 0x7f clears the bits for earlier days. For example, Wednesday (3) gives
