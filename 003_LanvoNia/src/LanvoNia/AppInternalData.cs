@@ -127,7 +127,7 @@ namespace LanvoNia
 			{
 				Goal local = folder.FindGoal(goal.Id);
 				// handle change of parent or delete
-				if(goal.ParentId != Guid.Empty)
+				if(goal.ParentId != Goal.RootGoalId)
 				{
 					Folder parentFolder = Folders.Find(folder.ParentId);
 					if(local != null && local.ParentId != goal.ParentId)

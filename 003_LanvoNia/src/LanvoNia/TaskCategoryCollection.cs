@@ -13,8 +13,7 @@ namespace LanvoNia
 
         public TaskCategoryCollection(List<Task> tasks, FolderCollection folders)
         {
-            var cats = new Guid[] { Folder.WorkFolderId, Folder.FamilyFolderId, Folder.FriendsFolderId, Folder.HealthFolderId, Folder.SpiritFolderId };
-            foreach (var cat in cats)
+            foreach (var cat in Folder.SystemFolderId)
                 this.Add(cat, new List<Task>());
 
             foreach (var task in tasks)

@@ -157,7 +157,7 @@ namespace TimeRecorderSite.Models
             }
 
             // Only the seven low bits, Sunday to Saturday, are meaningful.
-            if ((int)daysOfWeek >= 128)
+            if ((int)daysOfWeek >= (int)RecurrenceDayOfWeek.Max)
             {
                 throw new ArgumentException("daysOfWeek cannot be greater than RecurrenceDayOfWeek.Max");
             }
