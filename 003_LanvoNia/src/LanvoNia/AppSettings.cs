@@ -104,19 +104,19 @@ namespace LanvoNia
         public Int32 TaskOrderBy
         {
             get { return GetValue<Int32>(TASK_ORDERBY, (int)TaskOrderByEnum.EndDate); }
-            set { SetValue<Int32>(TASK_ORDERBY, (Int32)value); }
+            set { SetValue<Int32>(TASK_ORDERBY, value); }
         }
 
         public Int32 FolderOrderBy
         {
             get { return GetValue<Int32>(FOLDER_ORDERBY, (int)FolderOrderByEnum.EndDate); }
-            set { SetValue<Int32>(FOLDER_ORDERBY, (Int32)value); }
+            set { SetValue<Int32>(FOLDER_ORDERBY, value); }
         }
 
         public Int32 SortOrder
         {
             get { return GetValue<Int32>(SORT_ORDER, (int)SortOrderEnum.Descending); }
-            set { SetValue<Int32>(SORT_ORDER, (Int32)value); }
+            set { SetValue<Int32>(SORT_ORDER, value); }
         }
 
         public Boolean SyncOnLogin
@@ -156,7 +156,7 @@ namespace LanvoNia
             // The default is negative so an unset count can be told apart from any real count,
             // which is zero or more.
             get { return GetValue<Int32>(TODAY_TASK_COUNT, -6); }
-            set { SetValue<Int32>(TODAY_TASK_COUNT, (Int32)value); }
+            set { SetValue<Int32>(TODAY_TASK_COUNT, value); }
         }
 
         public Int32 OverdueTasksCount

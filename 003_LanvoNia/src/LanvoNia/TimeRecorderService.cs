@@ -407,7 +407,7 @@ namespace LanvoNia
                     try
                     {
                         // The response object.
-                        using (HttpWebResponse resp = req.EndGetResponse((IAsyncResult)ar) as HttpWebResponse)
+                        using (HttpWebResponse resp = req.EndGetResponse(ar) as HttpWebResponse)
                         {
                             // Process response.
                             if (resp.StatusCode == HttpStatusCode.OK)
