@@ -266,8 +266,7 @@ namespace LanvoNia
                                     // A single Read call is assumed to fill the buffer; the length is
                                     // cast to int.
                                     isoFileStream.Read(buffer, 0, (int)isoFileStream.Length);
-                                    string text = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
-                                    return text;
+                                    return Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                                 }
                             }
                         }
@@ -405,8 +404,7 @@ namespace LanvoNia
             
             if (store.FileExists(TASKS_COMPLETED))
             {
-                var completedTask = Load<List<Task>>(store, TASKS_COMPLETED);
-                _appData.Tasks.AddRange(completedTask);
+                _appData.Tasks.AddRange(Load<List<Task>>(store, TASKS_COMPLETED));
             }
         }
 
@@ -421,8 +419,7 @@ namespace LanvoNia
                 return new List<Task>();
             }
 
-            var completedTask = Load<List<Task>>(store, TASKS_COMPLETED);
-            return completedTask;
+            return Load<List<Task>>(store, TASKS_COMPLETED);
         }
 
         private void LoadTodayTasks(IsolatedStorageFile store)
@@ -480,8 +477,7 @@ namespace LanvoNia
                 if (task.IsCompleted && DateTimeEx.CompareTo(task.CompletedDate, _date) < 0)
                 {
                     // Keep the task only if it is not too old
-                    bool store_task = StoreTask(task);
-                    if (store_task)
+                    if (StoreTask(task))
                     {
                         archivedTasks.Add(task);        
                     }
