@@ -252,13 +252,11 @@ namespace LanvoNia
         public void CreateTaskTimeSpentAsync(string ticket, Guid id, DateTime today, int timeSpentTotal, int timeSpentToday)
         {
             Uri uri = CreateUri(string.Format("Task/{0}/TimeSpent?t={1}", id.ToString(), ticket));
-            // uri1 is just another reference to the same Uri object.
-            Uri uri1 = uri;
             TimeSpent timeSpent = new TimeSpent();
             timeSpent.Today = ToUtcDate(today);
             timeSpent.TimeSpentTotal = timeSpentTotal;
             timeSpent.TimeSpentToday = timeSpentToday;
-            DoMethod<bool>(uri1, timeSpent, POST, OnUpdateTaskCompleted);
+            DoMethod<bool>(uri, timeSpent, POST, OnUpdateTaskCompleted);
         }
 
         void OnUpdateTaskCompleted(Exception e, bool b)
@@ -272,12 +270,11 @@ namespace LanvoNia
         public void UpdateTaskTimeSpentAsync(string ticket, Guid id, DateTime today, int timeSpentTotal, int timeSpentToday)
         {
             Uri uri = CreateUri(string.Format("Task/{0}/TimeSpent?t={1}", id.ToString(), ticket));
-            Uri uri1 = uri;
             TimeSpent timeSpent = new TimeSpent();
             timeSpent.Today = ToUtcDate(today);
             timeSpent.TimeSpentTotal = timeSpentTotal;
             timeSpent.TimeSpentToday = timeSpentToday;
-            DoMethod<bool>(uri1, timeSpent, PUT, OnUpdateTaskCompleted);
+            DoMethod<bool>(uri, timeSpent, PUT, OnUpdateTaskCompleted);
         }
 
         /// <summary>
@@ -414,9 +411,7 @@ namespace LanvoNia
                             {
                                 using (Stream stream = resp.GetResponseStream())
                                 {
-                                    T result = FromJson<T>(stream);
-
-                                    handler(null, result);
+                                    handler(null, FromJson<T>(stream));
                                 }
                             }
                             else
@@ -445,8 +440,7 @@ namespace LanvoNia
 
             // The body is serialized before the request stream is opened, so a serialization error
             // is thrown synchronously to the caller.
-            string json = ToJson(obj);
-            byte[] jsonBytes = Encoding.UTF8.GetBytes(json);
+            byte[] jsonBytes = Encoding.UTF8.GetBytes(ToJson(obj));
 
             request.BeginGetRequestStream(
                 delegate(IAsyncResult ar2)
