@@ -289,8 +289,7 @@ namespace LanvoNia
 
             // Success means folders, tasks and balance are all present in memory after the
             // refresh.
-            var result = ResetData(foldersChanged, tasksChanged);
-            this.SyncDataComplete(result, foldersSyncTime, tasksSyncTime);
+            this.SyncDataComplete(ResetData(foldersChanged, tasksChanged), foldersSyncTime, tasksSyncTime);
 
         }
                 

@@ -92,8 +92,7 @@ namespace LanvoNia
 
         public Folder GetCategoryFolder(Guid folderId)
         {
-            var catId = GetCategory(folderId);
-            return this[catId];
+            return this[GetCategory(folderId)];
         }
 
         public Folder GetFolder(String name)

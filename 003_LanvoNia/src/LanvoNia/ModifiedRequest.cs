@@ -32,8 +32,7 @@ namespace LanvoNia
         {
             // The state is always the list handed to ExecuteAsync, so the cast is expected to
             // succeed.
-            List<ModificationInfo<object>> list = state as List<ModificationInfo<object>>;
-            ExecuteNext(list, 0, 0);
+            ExecuteNext(state as List<ModificationInfo<object>>, 0, 0);
         }
 
         /// <summary>

@@ -192,8 +192,7 @@ namespace LanvoNia
                     ((AppData.TaskCollection.ContainsKey(task.Id)) &&
                         AppData.TaskCollection[task.Id].StartDate > task.StartDate))
                 {
-                    Task recurringTask = task.CreateRecurringTask(task.StartDate);
-                    return ModifyTask(recurringTask, true);
+                    return ModifyTask(task.CreateRecurringTask(task.StartDate), true);
                 }
 
                 // Advances RecurrenceProcessedDate to the last occurrence not after it. Example: a
@@ -307,10 +306,9 @@ namespace LanvoNia
 
         public void Update(Task task, bool async = true)
         {
-            Task persistent = AppData.TaskCollection[task.Id];
             // Time logs are merged from the stored copy so an edit from the UI does not drop
             // logged time.
-            task.MergeTimeLogFrom(persistent);
+            task.MergeTimeLogFrom(AppData.TaskCollection[task.Id]);
 
             // This must run before ModifyTask, which replaces the stored copy this compares
             // against.

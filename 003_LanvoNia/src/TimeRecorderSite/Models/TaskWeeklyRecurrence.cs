@@ -132,8 +132,7 @@ namespace TimeRecorderSite.Models
                 DayOfWeek nextDayOfWeek = GetNextDayOfWeek(nextDaysOfWeek);
 
                 // change date
-                int day = (int)nextDayOfWeek - (int)dt.DayOfWeek;
-                return dt.AddDays(day);
+                return dt.AddDays((int)nextDayOfWeek - (int)dt.DayOfWeek);
             }
 
             return DateTimeEx.MaxValue;
