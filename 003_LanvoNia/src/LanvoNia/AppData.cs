@@ -168,25 +168,25 @@ namespace LanvoNia
             // whichever callback brings it to 2 runs OnSyncCompleted exactly once with both
             // results.
             var asyncCount = 0;
-            var service = new TimeRecorderService();
-            service.SyncFoldersCompleted += (foldersResult_, _) =>
+            var foldersService = new TimeRecorderService();
+            foldersService.SyncFoldersCompleted += (foldersResult_, _) =>
                                             {
                                                 foldersResult = foldersResult_;
                                                 if (Interlocked.Increment(ref asyncCount) == 2)
                                                     OnSyncCompleted(foldersResult, tasksResult);
                                             };
-            service.SyncFoldersAsync(ticket, foldersSyncTime, this.FolderDataVersion);
+            foldersService.SyncFoldersAsync(ticket, foldersSyncTime, this.FolderDataVersion);
 
             var utcNow = DateTime.UtcNow;
-            var service2 = new TimeRecorderService();
-            service2.SyncTasksCompleted += (tasksResult_, _) =>
+            var tasksService = new TimeRecorderService();
+            tasksService.SyncTasksCompleted += (tasksResult_, _) =>
                                            {
                                                tasksResult = tasksResult_;
                                                if (Interlocked.Increment(ref asyncCount) == 2)
                                                    OnSyncCompleted(foldersResult, tasksResult);
                                            };
             // Tasks are requested for the last month up to now in UTC.
-            service2.SyncTasksAsync(ticket, tasksSyncTime, utcNow.AddMonths(-1), utcNow, this.TaskDataVersion);
+            tasksService.SyncTasksAsync(ticket, tasksSyncTime, utcNow.AddMonths(-1), utcNow, this.TaskDataVersion);
         }
 
         private void OnSyncCompleted(SyncFoldersResult foldersResult, SyncTasksResult tasksResult)
