@@ -159,11 +159,11 @@ namespace LanvoNia
         /// Shared by create, update and delete, so a listener cannot tell which folder operation
         /// finished.
         /// </summary>
-        void OnUpdateFolderCompleted(Exception e, bool b)
+        void OnUpdateFolderCompleted(Exception e, bool succeeded)
         {
             if (UpdateFolderCompleted != null)
             {
-                UpdateFolderCompleted(b, e);
+                UpdateFolderCompleted(succeeded, e);
             }
         }
 
@@ -190,11 +190,11 @@ namespace LanvoNia
             DoMethod<bool>(uri, goal, POST, OnUpdateGoalCompleted);
         }
 
-        void OnUpdateGoalCompleted(Exception e, bool b)
+        void OnUpdateGoalCompleted(Exception e, bool succeeded)
         {
             if (UpdateGoalCompleted != null)
             {
-                UpdateGoalCompleted(b, e);
+                UpdateGoalCompleted(succeeded, e);
             }
         }
 
@@ -259,11 +259,11 @@ namespace LanvoNia
             DoMethod<bool>(uri, timeSpent, POST, OnUpdateTaskCompleted);
         }
 
-        void OnUpdateTaskCompleted(Exception e, bool b)
+        void OnUpdateTaskCompleted(Exception e, bool succeeded)
         {
             if (UpdateTaskCompleted != null)
             {
-                UpdateTaskCompleted(b, e);
+                UpdateTaskCompleted(succeeded, e);
             }
         }
 
@@ -319,11 +319,11 @@ namespace LanvoNia
             DoMethod<bool>(uri, todayTasks, POST, OnUpdateTodayTasksCompleted);
         }
 
-        void OnUpdateTodayTasksCompleted(Exception e, bool b)
+        void OnUpdateTodayTasksCompleted(Exception e, bool succeeded)
         {
             if (UpdateTodayTasksCompleted != null)
             {
-                UpdateTodayTasksCompleted(b, e);
+                UpdateTodayTasksCompleted(succeeded, e);
             }
         }
 
@@ -345,11 +345,11 @@ namespace LanvoNia
             DoMethod<bool>(uri, balance, PUT, OnUpdateBalanceCompleted);
         }
 
-        void OnUpdateBalanceCompleted(Exception e, bool b)
+        void OnUpdateBalanceCompleted(Exception e, bool succeeded)
         {
             if (UpdateBalanceCompleted != null)
             {
-                UpdateBalanceCompleted(b, e);
+                UpdateBalanceCompleted(succeeded, e);
             }
         }
 
@@ -363,25 +363,25 @@ namespace LanvoNia
 
         WebClient GetWebClient()
         {
-            WebClient c = new WebClient();
-            c.Headers[HttpRequestHeader.Accept] = "application/json";
-            return c;
+            WebClient client = new WebClient();
+            client.Headers[HttpRequestHeader.Accept] = "application/json";
+            return client;
         }
 
         HttpWebRequest GetWebRequest(Uri uri, string method)
         {
-            HttpWebRequest r = WebRequest.Create(uri) as HttpWebRequest;
-            r.Accept = "application/json";
+            HttpWebRequest request = WebRequest.Create(uri) as HttpWebRequest;
+            request.Accept = "application/json";
 
             // GET requests keep the default method and send no body, so they carry no content
             // type.
             if (method != "GET")
             {
-                r.ContentType = "application/json";
-                r.Method = method;
+                request.ContentType = "application/json";
+                request.Method = method;
             }
 
-            return r;
+            return request;
         }
 
         void DoGet<T>(Uri uri, DoMethodCompletedHandler<T> handler)
@@ -443,11 +443,11 @@ namespace LanvoNia
             byte[] jsonBytes = Encoding.UTF8.GetBytes(ToJson(obj));
 
             request.BeginGetRequestStream(
-                delegate(IAsyncResult ar2)
+                delegate(IAsyncResult ar)
                 {
                     try
                     {
-                        using (Stream postStream = request.EndGetRequestStream(ar2))
+                        using (Stream postStream = request.EndGetRequestStream(ar))
                         {
                             // Write to the request stream.
                             postStream.Write(jsonBytes, 0, jsonBytes.Length);
@@ -474,10 +474,10 @@ namespace LanvoNia
         void DoMethod(Uri uri, object obj, string method, UploadStringCompletedEventHandler handler)
         {
             // Get the WebClient.
-            WebClient c = GetWebClient();
-            c.Headers[HttpRequestHeader.ContentType] = "application/json";
-            c.UploadStringCompleted += handler;
-            c.UploadStringAsync(uri, method, ToJson(obj));
+            WebClient client = GetWebClient();
+            client.Headers[HttpRequestHeader.ContentType] = "application/json";
+            client.UploadStringCompleted += handler;
+            client.UploadStringAsync(uri, method, ToJson(obj));
         }
 
         void DoPut(Uri uri, object obj, UploadStringCompletedEventHandler handler)

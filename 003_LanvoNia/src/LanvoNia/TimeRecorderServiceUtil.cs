@@ -11,15 +11,15 @@ namespace LanvoNia
         /// </summary>
         public static bool IsHttpNotFound(Exception e)
         {
-            WebException w = e as WebException;
-            return IsStatusCode(e, HttpStatusCode.NotFound) || IsStatusCode(e, HttpStatusCode.ServiceUnavailable) || (w != null && w.Response == null);
+            WebException webException = e as WebException;
+            return IsStatusCode(e, HttpStatusCode.NotFound) || IsStatusCode(e, HttpStatusCode.ServiceUnavailable) || (webException != null && webException.Response == null);
         }
 
         static bool IsStatusCode(Exception e, HttpStatusCode statusCode)
         {
-            WebException w = e as WebException;
+            WebException webException = e as WebException;
             // Transport failures carry no HttpWebResponse and give false rather than throwing.
-            return w != null && w.Response is HttpWebResponse && ((HttpWebResponse)w.Response).StatusCode == statusCode;
+            return webException != null && webException.Response is HttpWebResponse && ((HttpWebResponse)webException.Response).StatusCode == statusCode;
         }
     }
 }
