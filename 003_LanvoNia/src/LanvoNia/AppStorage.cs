@@ -468,7 +468,7 @@ namespace LanvoNia
         /// <param name="store"></param>
         private void SaveTasks(IsolatedStorageFile store)
         {
-            var todayTasks = new List<Task>();
+            var activeTasks = new List<Task>();
             var archivedTasks = new List<Task>();
             foreach (var task in _appData.Tasks)
             {
@@ -484,12 +484,12 @@ namespace LanvoNia
                 }
                 else
                 {
-                    todayTasks.Add(task);
+                    activeTasks.Add(task);
                 }
             }
             // Both files are rewritten on every save. An empty archive list still overwrites
             // TasksCompleted.txt with an empty list.
-            Save<List<Task>>(store, TASKS, todayTasks);
+            Save<List<Task>>(store, TASKS, activeTasks);
             Save<List<Task>>(store, TASKS_COMPLETED, archivedTasks);
         }
 
