@@ -491,11 +491,11 @@ namespace LanvoNia
 			return list;
 		}
 
-		private void GetModifiedObjects<T>(List<ModificationInfo<object>> list, List<ModificationInfo<T>> list2)
+		private void GetModifiedObjects<T>(List<ModificationInfo<object>> list, List<ModificationInfo<T>> infos)
 		{
-			if(list2 != null)
+			if(infos != null)
 			{
-				foreach(ModificationInfo<T> info in list2)
+				foreach(ModificationInfo<T> info in infos)
 					if(info.Theirs == null)
 						list.Add(new ModificationInfo<object>(info.Timestamp, info.IsNew, info.Yours));
 			}

@@ -209,8 +209,8 @@ namespace LanvoNia
         /// </summary>
         public static DateTime ToDate(string date, DateTime defaultValue)
         {
-            DateTime ret;
-            return !DateTime.TryParse(date, null, DateTimeStyles.AssumeUniversal, out ret) ? defaultValue : ret.ToUniversalTime();
+            DateTime parsed;
+            return !DateTime.TryParse(date, null, DateTimeStyles.AssumeUniversal, out parsed) ? defaultValue : parsed.ToUniversalTime();
         }
 
         /// <summary>

@@ -109,10 +109,10 @@ namespace LanvoNia
                             todayTasksCount = 0;
                         }
 
-                        Task t = AppData.TaskCollection[id];
-                        if (!t.IsCompleted)
+                        Task todayTask = AppData.TaskCollection[id];
+                        if (!todayTask.IsCompleted)
                         {
-                            if (type == 0 || t.TimeSpentToday == 0)
+                            if (type == 0 || todayTask.TimeSpentToday == 0)
                             {
                                 // The post-increment compares before counting, so only the first
                                 // qualifying task is captured.
