@@ -446,8 +446,8 @@ namespace LanvoNia
                 else
                 {
                     ResetData(AppStorage.Folders, null, null, null);
-                    // Edits bump the task version too, and a delta sync is requested unless the
-                    // folder was deleted.
+                    // Edits bump the folder version, and the task version too unless the folder
+                    // was deleted; no delta sync is requested.
                     InvalidateData(false, true, !folder.IsDeleted);
                 }
                 return true;
