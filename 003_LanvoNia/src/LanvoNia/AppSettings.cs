@@ -25,7 +25,7 @@ namespace LanvoNia
         }
         
         /// <summary>
-        /// Idential to App.Model.FolderOrderBy. See above comment
+        /// Identical to App.Model.FolderOrderBy. See above comment
         /// </summary>
         public enum FolderOrderByEnum { StartDate, EndDate };
 

@@ -62,7 +62,7 @@ namespace LanvoNia
         }
 
         // Try up to three times
-        // It fails occasionally when saving to applicaiton exits abruptly due to the memory space violoation
+        // It fails occasionally when saving to application exits abruptly due to the memory space violation
         private void Save<T>(IsolatedStorageFile store, string path, T obj) where T : class
         {
             // A null object leaves any existing file untouched rather than writing an empty one.
@@ -100,7 +100,7 @@ namespace LanvoNia
         /// <summary>
         /// Load all data
         /// </summary>
-        /// <returns>True if the mutex is aquired. otherwise false</returns>
+        /// <returns>True if the mutex is acquired. otherwise false</returns>
         public bool Load()
         {
             // A second call after a successful load does nothing and returns false, the same
@@ -463,7 +463,7 @@ namespace LanvoNia
         /// Saves tasks and completed tasks
         /// 1. Incomplete tasks and tasks completed today go to the tasks file.
         /// 2. Tasks completed before today go to the completed tasks file.
-        /// 3. If compeleted task data is old enough (default 45 days), it is not saved any more.
+        /// 3. If completed task data is old enough (default 45 days), it is not saved any more.
         /// </summary>
         /// <param name="store"></param>
         private void SaveTasks(IsolatedStorageFile store)
