@@ -168,25 +168,25 @@ namespace LanvoNia
             // whichever callback brings it to 2 runs OnSyncCompleted exactly once with both
             // results.
             var asyncCount = 0;
-            var service = new TimeRecorderService();
-            service.SyncFoldersCompleted += (foldersResult_, _) =>
+            var foldersService = new TimeRecorderService();
+            foldersService.SyncFoldersCompleted += (foldersResult_, _) =>
                                             {
                                                 foldersResult = foldersResult_;
                                                 if (Interlocked.Increment(ref asyncCount) == 2)
                                                     OnSyncCompleted(foldersResult, tasksResult);
                                             };
-            service.SyncFoldersAsync(ticket, foldersSyncTime, this.FolderDataVersion);
+            foldersService.SyncFoldersAsync(ticket, foldersSyncTime, this.FolderDataVersion);
 
             var utcNow = DateTime.UtcNow;
-            var service2 = new TimeRecorderService();
-            service2.SyncTasksCompleted += (tasksResult_, _) =>
+            var tasksService = new TimeRecorderService();
+            tasksService.SyncTasksCompleted += (tasksResult_, _) =>
                                            {
                                                tasksResult = tasksResult_;
                                                if (Interlocked.Increment(ref asyncCount) == 2)
                                                    OnSyncCompleted(foldersResult, tasksResult);
                                            };
             // Tasks are requested for the last month up to now in UTC.
-            service2.SyncTasksAsync(ticket, tasksSyncTime, utcNow.AddMonths(-1), utcNow, this.TaskDataVersion);
+            tasksService.SyncTasksAsync(ticket, tasksSyncTime, utcNow.AddMonths(-1), utcNow, this.TaskDataVersion);
         }
 
         private void OnSyncCompleted(SyncFoldersResult foldersResult, SyncTasksResult tasksResult)
@@ -289,8 +289,7 @@ namespace LanvoNia
 
             // Success means folders, tasks and balance are all present in memory after the
             // refresh.
-            var result = ResetData(foldersChanged, tasksChanged);
-            this.SyncDataComplete(result, foldersSyncTime, tasksSyncTime);
+            this.SyncDataComplete(ResetData(foldersChanged, tasksChanged), foldersSyncTime, tasksSyncTime);
 
         }
                 
@@ -447,8 +446,8 @@ namespace LanvoNia
                 else
                 {
                     ResetData(AppStorage.Folders, null, null, null);
-                    // Edits bump the task version too, and a delta sync is requested unless the
-                    // folder was deleted.
+                    // Edits bump the folder version, and the task version too unless the folder
+                    // was deleted; no delta sync is requested.
                     InvalidateData(false, true, !folder.IsDeleted);
                 }
                 return true;
@@ -482,9 +481,9 @@ namespace LanvoNia
             return false;
         }
 
-        public Boolean ModifyTodayTask(TodayTasks todayTasks, Boolean isNew)
+        public Boolean ModifyTodayTasks(TodayTasks todayTasks, Boolean isNew)
         {
-            if (AppStorage.ModifyTodayTask(todayTasks, isNew))
+            if (AppStorage.ModifyTodayTasks(todayTasks, isNew))
             {
                 // Picks for other dates are stored but leave the in-memory view unchanged.
                 if (todayTasks.Date == this.Date)

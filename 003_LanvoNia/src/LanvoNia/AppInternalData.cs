@@ -127,7 +127,7 @@ namespace LanvoNia
 			{
 				Goal local = folder.FindGoal(goal.Id);
 				// handle change of parent or delete
-				if(goal.ParentId != Guid.Empty)
+				if(goal.ParentId != Goal.RootGoalId)
 				{
 					Folder parentFolder = Folders.Find(folder.ParentId);
 					if(local != null && local.ParentId != goal.ParentId)
@@ -491,11 +491,11 @@ namespace LanvoNia
 			return list;
 		}
 
-		private void GetModifiedObjects<T>(List<ModificationInfo<object>> list, List<ModificationInfo<T>> list2)
+		private void GetModifiedObjects<T>(List<ModificationInfo<object>> list, List<ModificationInfo<T>> infos)
 		{
-			if(list2 != null)
+			if(infos != null)
 			{
-				foreach(ModificationInfo<T> info in list2)
+				foreach(ModificationInfo<T> info in infos)
 					if(info.Theirs == null)
 						list.Add(new ModificationInfo<object>(info.Timestamp, info.IsNew, info.Yours));
 			}

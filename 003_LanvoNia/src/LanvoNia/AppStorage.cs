@@ -62,7 +62,7 @@ namespace LanvoNia
         }
 
         // Try up to three times
-        // It fails occasionally when saving to applicaiton exits abruptly due to the memory space violoation
+        // It fails occasionally when saving to application exits abruptly due to the memory space violation
         private void Save<T>(IsolatedStorageFile store, string path, T obj) where T : class
         {
             // A null object leaves any existing file untouched rather than writing an empty one.
@@ -100,7 +100,7 @@ namespace LanvoNia
         /// <summary>
         /// Load all data
         /// </summary>
-        /// <returns>True if the mutex is aquired. otherwise false</returns>
+        /// <returns>True if the mutex is acquired. otherwise false</returns>
         public bool Load()
         {
             // A second call after a successful load does nothing and returns false, the same
@@ -266,8 +266,7 @@ namespace LanvoNia
                                     // A single Read call is assumed to fill the buffer; the length is
                                     // cast to int.
                                     isoFileStream.Read(buffer, 0, (int)isoFileStream.Length);
-                                    string text = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
-                                    return text;
+                                    return Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                                 }
                             }
                         }
@@ -405,8 +404,7 @@ namespace LanvoNia
             
             if (store.FileExists(TASKS_COMPLETED))
             {
-                var completedTask = Load<List<Task>>(store, TASKS_COMPLETED);
-                _appData.Tasks.AddRange(completedTask);
+                _appData.Tasks.AddRange(Load<List<Task>>(store, TASKS_COMPLETED));
             }
         }
 
@@ -421,8 +419,7 @@ namespace LanvoNia
                 return new List<Task>();
             }
 
-            var completedTask = Load<List<Task>>(store, TASKS_COMPLETED);
-            return completedTask;
+            return Load<List<Task>>(store, TASKS_COMPLETED);
         }
 
         private void LoadTodayTasks(IsolatedStorageFile store)
@@ -466,34 +463,33 @@ namespace LanvoNia
         /// Saves tasks and completed tasks
         /// 1. Incomplete tasks and tasks completed today go to the tasks file.
         /// 2. Tasks completed before today go to the completed tasks file.
-        /// 3. If compeleted task data is old enough (default 45 days), it is not saved any more.
+        /// 3. If completed task data is old enough (default 45 days), it is not saved any more.
         /// </summary>
         /// <param name="store"></param>
         private void SaveTasks(IsolatedStorageFile store)
         {
-            var todayTasks = new List<Task>();
+            var activeTasks = new List<Task>();
             var archivedTasks = new List<Task>();
             foreach (var task in _appData.Tasks)
             {
                 // Only tasks completed before the given date move to the archive. Tasks completed
                 // on that date, or later, stay in Tasks.txt.
-                if (task.IsCompleted && DateTimeEx.CompreTo(task.CompletedDate, _date) < 0)
+                if (task.IsCompleted && DateTimeEx.CompareTo(task.CompletedDate, _date) < 0)
                 {
                     // Keep the task only if it is not too old
-                    bool store_task = StoreTask(task);
-                    if (store_task)
+                    if (StoreTask(task))
                     {
                         archivedTasks.Add(task);        
                     }
                 }
                 else
                 {
-                    todayTasks.Add(task);
+                    activeTasks.Add(task);
                 }
             }
             // Both files are rewritten on every save. An empty archive list still overwrites
             // TasksCompleted.txt with an empty list.
-            Save<List<Task>>(store, TASKS, todayTasks);
+            Save<List<Task>>(store, TASKS, activeTasks);
             Save<List<Task>>(store, TASKS_COMPLETED, archivedTasks);
         }
 
@@ -592,7 +588,7 @@ namespace LanvoNia
             return result;
         }
 
-        public bool ModifyTodayTask(TodayTasks todayTasks, bool isNew)
+        public bool ModifyTodayTasks(TodayTasks todayTasks, bool isNew)
         {
             var result = _appData.Modify(todayTasks, isNew);
             SaveModified();

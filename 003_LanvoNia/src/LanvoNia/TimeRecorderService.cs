@@ -159,11 +159,11 @@ namespace LanvoNia
         /// Shared by create, update and delete, so a listener cannot tell which folder operation
         /// finished.
         /// </summary>
-        void OnUpdateFolderCompleted(Exception e, bool b)
+        void OnUpdateFolderCompleted(Exception e, bool succeeded)
         {
             if (UpdateFolderCompleted != null)
             {
-                UpdateFolderCompleted(b, e);
+                UpdateFolderCompleted(succeeded, e);
             }
         }
 
@@ -190,11 +190,11 @@ namespace LanvoNia
             DoMethod<bool>(uri, goal, POST, OnUpdateGoalCompleted);
         }
 
-        void OnUpdateGoalCompleted(Exception e, bool b)
+        void OnUpdateGoalCompleted(Exception e, bool succeeded)
         {
             if (UpdateGoalCompleted != null)
             {
-                UpdateGoalCompleted(b, e);
+                UpdateGoalCompleted(succeeded, e);
             }
         }
 
@@ -252,32 +252,29 @@ namespace LanvoNia
         public void CreateTaskTimeSpentAsync(string ticket, Guid id, DateTime today, int timeSpentTotal, int timeSpentToday)
         {
             Uri uri = CreateUri(string.Format("Task/{0}/TimeSpent?t={1}", id.ToString(), ticket));
-            // uri1 is just another reference to the same Uri object.
-            Uri uri1 = uri;
             TimeSpent timeSpent = new TimeSpent();
             timeSpent.Today = ToUtcDate(today);
             timeSpent.TimeSpentTotal = timeSpentTotal;
             timeSpent.TimeSpentToday = timeSpentToday;
-            DoMethod<bool>(uri1, timeSpent, POST, OnUpdateTaskCompleted);
+            DoMethod<bool>(uri, timeSpent, POST, OnUpdateTaskCompleted);
         }
 
-        void OnUpdateTaskCompleted(Exception e, bool b)
+        void OnUpdateTaskCompleted(Exception e, bool succeeded)
         {
             if (UpdateTaskCompleted != null)
             {
-                UpdateTaskCompleted(b, e);
+                UpdateTaskCompleted(succeeded, e);
             }
         }
 
         public void UpdateTaskTimeSpentAsync(string ticket, Guid id, DateTime today, int timeSpentTotal, int timeSpentToday)
         {
             Uri uri = CreateUri(string.Format("Task/{0}/TimeSpent?t={1}", id.ToString(), ticket));
-            Uri uri1 = uri;
             TimeSpent timeSpent = new TimeSpent();
             timeSpent.Today = ToUtcDate(today);
             timeSpent.TimeSpentTotal = timeSpentTotal;
             timeSpent.TimeSpentToday = timeSpentToday;
-            DoMethod<bool>(uri1, timeSpent, PUT, OnUpdateTaskCompleted);
+            DoMethod<bool>(uri, timeSpent, PUT, OnUpdateTaskCompleted);
         }
 
         /// <summary>
@@ -322,11 +319,11 @@ namespace LanvoNia
             DoMethod<bool>(uri, todayTasks, POST, OnUpdateTodayTasksCompleted);
         }
 
-        void OnUpdateTodayTasksCompleted(Exception e, bool b)
+        void OnUpdateTodayTasksCompleted(Exception e, bool succeeded)
         {
             if (UpdateTodayTasksCompleted != null)
             {
-                UpdateTodayTasksCompleted(b, e);
+                UpdateTodayTasksCompleted(succeeded, e);
             }
         }
 
@@ -348,11 +345,11 @@ namespace LanvoNia
             DoMethod<bool>(uri, balance, PUT, OnUpdateBalanceCompleted);
         }
 
-        void OnUpdateBalanceCompleted(Exception e, bool b)
+        void OnUpdateBalanceCompleted(Exception e, bool succeeded)
         {
             if (UpdateBalanceCompleted != null)
             {
-                UpdateBalanceCompleted(b, e);
+                UpdateBalanceCompleted(succeeded, e);
             }
         }
 
@@ -366,25 +363,25 @@ namespace LanvoNia
 
         WebClient GetWebClient()
         {
-            WebClient c = new WebClient();
-            c.Headers[HttpRequestHeader.Accept] = "application/json";
-            return c;
+            WebClient client = new WebClient();
+            client.Headers[HttpRequestHeader.Accept] = "application/json";
+            return client;
         }
 
         HttpWebRequest GetWebRequest(Uri uri, string method)
         {
-            HttpWebRequest r = WebRequest.Create(uri) as HttpWebRequest;
-            r.Accept = "application/json";
+            HttpWebRequest request = WebRequest.Create(uri) as HttpWebRequest;
+            request.Accept = "application/json";
 
             // GET requests keep the default method and send no body, so they carry no content
             // type.
             if (method != "GET")
             {
-                r.ContentType = "application/json";
-                r.Method = method;
+                request.ContentType = "application/json";
+                request.Method = method;
             }
 
-            return r;
+            return request;
         }
 
         void DoGet<T>(Uri uri, DoMethodCompletedHandler<T> handler)
@@ -407,16 +404,14 @@ namespace LanvoNia
                     try
                     {
                         // The response object.
-                        using (HttpWebResponse resp = req.EndGetResponse((IAsyncResult)ar) as HttpWebResponse)
+                        using (HttpWebResponse resp = req.EndGetResponse(ar) as HttpWebResponse)
                         {
                             // Process response.
                             if (resp.StatusCode == HttpStatusCode.OK)
                             {
                                 using (Stream stream = resp.GetResponseStream())
                                 {
-                                    T result = FromJson<T>(stream);
-
-                                    handler(null, result);
+                                    handler(null, FromJson<T>(stream));
                                 }
                             }
                             else
@@ -445,15 +440,14 @@ namespace LanvoNia
 
             // The body is serialized before the request stream is opened, so a serialization error
             // is thrown synchronously to the caller.
-            string json = ToJson(obj);
-            byte[] jsonBytes = Encoding.UTF8.GetBytes(json);
+            byte[] jsonBytes = Encoding.UTF8.GetBytes(ToJson(obj));
 
             request.BeginGetRequestStream(
-                delegate(IAsyncResult ar2)
+                delegate(IAsyncResult ar)
                 {
                     try
                     {
-                        using (Stream postStream = request.EndGetRequestStream(ar2))
+                        using (Stream postStream = request.EndGetRequestStream(ar))
                         {
                             // Write to the request stream.
                             postStream.Write(jsonBytes, 0, jsonBytes.Length);
@@ -480,10 +474,10 @@ namespace LanvoNia
         void DoMethod(Uri uri, object obj, string method, UploadStringCompletedEventHandler handler)
         {
             // Get the WebClient.
-            WebClient c = GetWebClient();
-            c.Headers[HttpRequestHeader.ContentType] = "application/json";
-            c.UploadStringCompleted += handler;
-            c.UploadStringAsync(uri, method, ToJson(obj));
+            WebClient client = GetWebClient();
+            client.Headers[HttpRequestHeader.ContentType] = "application/json";
+            client.UploadStringCompleted += handler;
+            client.UploadStringAsync(uri, method, ToJson(obj));
         }
 
         void DoPut(Uri uri, object obj, UploadStringCompletedEventHandler handler)
