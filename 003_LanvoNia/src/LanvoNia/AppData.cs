@@ -170,21 +170,21 @@ namespace LanvoNia
             var asyncCount = 0;
             var foldersService = new TimeRecorderService();
             foldersService.SyncFoldersCompleted += (foldersResult_, _) =>
-                                            {
-                                                foldersResult = foldersResult_;
-                                                if (Interlocked.Increment(ref asyncCount) == 2)
-                                                    OnSyncCompleted(foldersResult, tasksResult);
-                                            };
+                                                   {
+                                                       foldersResult = foldersResult_;
+                                                       if (Interlocked.Increment(ref asyncCount) == 2)
+                                                           OnSyncCompleted(foldersResult, tasksResult);
+                                                   };
             foldersService.SyncFoldersAsync(ticket, foldersSyncTime, this.FolderDataVersion);
 
             var utcNow = DateTime.UtcNow;
             var tasksService = new TimeRecorderService();
             tasksService.SyncTasksCompleted += (tasksResult_, _) =>
-                                           {
-                                               tasksResult = tasksResult_;
-                                               if (Interlocked.Increment(ref asyncCount) == 2)
-                                                   OnSyncCompleted(foldersResult, tasksResult);
-                                           };
+                                               {
+                                                   tasksResult = tasksResult_;
+                                                   if (Interlocked.Increment(ref asyncCount) == 2)
+                                                       OnSyncCompleted(foldersResult, tasksResult);
+                                               };
             // Tasks are requested for the last month up to now in UTC.
             tasksService.SyncTasksAsync(ticket, tasksSyncTime, utcNow.AddMonths(-1), utcNow, this.TaskDataVersion);
         }
