@@ -18,13 +18,13 @@ namespace MelneRiaApp
 
         public bool ShowActiveFolders { get { return _showActiveFoldersOnly; } set { _showActiveFoldersOnly = value; } }
 
-        public void ToggleAtiveFolders(ObservableCollection<MainFolderViewModel> folderItems, FolderCollection folderCollection, DateTime date)
+        public void ToggleActiveFolders(ObservableCollection<MainFolderViewModel> folderItems, FolderCollection folderCollection, DateTime date)
         {
             _showActiveFoldersOnly = !_showActiveFoldersOnly;
-            ApplyAtiveFolders(folderItems, folderCollection, date);
+            ApplyActiveFolders(folderItems, folderCollection, date);
         }
 
-        public void ApplyAtiveFolders(ObservableCollection<MainFolderViewModel> folderItems, FolderCollection folderCollection, DateTime date)
+        public void ApplyActiveFolders(ObservableCollection<MainFolderViewModel> folderItems, FolderCollection folderCollection, DateTime date)
         {
             // Display only those folders and goals that are active today.
             foreach (MainFolderViewModel vm in folderItems)

@@ -334,13 +334,12 @@ namespace MelneRiaApp
         private MainFolderFilterHelper _folderFilterHelper = new MainFolderFilterHelper();
         public void ToggleActiveFolders()
         {
-            // "Ative" is the helper's own method name.
-            _folderFilterHelper.ToggleAtiveFolders(FolderItems, App.FolderCollection, App.Date);
+            _folderFilterHelper.ToggleActiveFolders(FolderItems, App.FolderCollection, App.Date);
         }
 
         public void ApplyActiveFolders()
         {
-            _folderFilterHelper.ApplyAtiveFolders(FolderItems, App.FolderCollection, App.Date);
+            _folderFilterHelper.ApplyActiveFolders(FolderItems, App.FolderCollection, App.Date);
         }
 
         private MainGoalFilterHelper _goalFilterHelper = new MainGoalFilterHelper();
