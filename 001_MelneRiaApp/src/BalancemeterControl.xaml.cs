@@ -160,9 +160,9 @@ namespace MelneRiaApp
                 // Position 10 gives 0, and position -10 gives 200.
                 double ellipseHeight = ((double)Resources["EllipseHeight"]) * 1.2;
                 double height = (Height - ellipseHeight) / 2;
-                // The division by 10 matches MAX_VALUE, so the extreme positions land at the ends
-                // of the track.
-                double offset = height * pos / 10;
+                // The division by MAX_VALUE makes the extreme positions land at the ends of the
+                // track.
+                double offset = height * pos / MAX_VALUE;
                 DoubleBindingHelper obj = Resources[name] as DoubleBindingHelper;
                 obj.Value = (height - offset);
             }
