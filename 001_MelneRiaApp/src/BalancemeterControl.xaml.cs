@@ -326,11 +326,11 @@ namespace MelneRiaApp
             {
                 // The selection is kept as a string in a resource so XAML can bind to it. A null
                 // or empty value reads as Guid.Empty.
-                BindingHelper selectedGeometry = Resources["SelectedItem"] as BindingHelper;
+                BindingHelper selectedItem = Resources["SelectedItem"] as BindingHelper;
 
-                if (!string.IsNullOrEmpty(selectedGeometry.Value as string))
+                if (!string.IsNullOrEmpty(selectedItem.Value as string))
                 {
-                    return new Guid((string)selectedGeometry.Value);
+                    return new Guid((string)selectedItem.Value);
                 }
 
                 return Guid.Empty;
@@ -338,9 +338,9 @@ namespace MelneRiaApp
             }
             set
             {
-                BindingHelper selectedGeometry = Resources["SelectedItem"] as BindingHelper;
+                BindingHelper selectedItem = Resources["SelectedItem"] as BindingHelper;
                 // Guid.Empty is stored as its string form and parses back to Guid.Empty.
-                selectedGeometry.Value = value.ToString();
+                selectedItem.Value = value.ToString();
             }
         }
 
