@@ -49,7 +49,7 @@ namespace MelneRiaApp
 			else
 			{
 				// Empty input is reported as GenericError (400) without contacting the service.
-				OnSignUp(400, null);
+				OnSignUp((int)Status.GenericError, null);
 			}
 		}
 
@@ -60,7 +60,7 @@ namespace MelneRiaApp
 				// An HTTP not-found error is reported as NetworkError (402).
 				if (TimeRecorderServiceUtil.IsHttpNotFound(e))
 				{
-					result = 402;
+					result = (int)Status.NetworkError;
 				}
 				Completed((Status)result);
 			}
