@@ -24,32 +24,32 @@ namespace MelneRiaApp
 			string deviceUri = settings.DeviceUri;
 			Uri notificationURI = GetNotificationURI(App.ChannelName, ref deviceUri);
 
-			bool hasUpdated1 = (settings.TodayTasksCount != today_tasks_count);
-			bool hasUpdated2 = (settings.OverdueTasksCount != overdue_tasks_count);
-			bool hasUpdated3 = (settings.TodayTaskId != today_task_id);
+			bool hasUpdatedTodayTasksCount = (settings.TodayTasksCount != today_tasks_count);
+			bool hasUpdatedOverdueTasksCount = (settings.OverdueTasksCount != overdue_tasks_count);
+			bool hasUpdatedTodayTaskId = (settings.TodayTaskId != today_task_id);
 			// A null push URI is stored as an empty string so that it can be compared with the
 			// saved DeviceUri.
-			string deviceUri1 = (notificationURI == null) ? string.Empty : notificationURI.ToString();
-			bool hasUpdated4 = (settings.DeviceUri != deviceUri1);
+			string newDeviceUri = (notificationURI == null) ? string.Empty : notificationURI.ToString();
+			bool hasUpdatedDeviceUri = (settings.DeviceUri != newDeviceUri);
 
-			if (hasUpdated1)
+			if (hasUpdatedTodayTasksCount)
 			{
 				settings.TodayTasksCount = today_tasks_count;
 			}
-			if (hasUpdated2)
+			if (hasUpdatedOverdueTasksCount)
 			{
 				settings.OverdueTasksCount = overdue_tasks_count;
 			}
-			if (hasUpdated3)
+			if (hasUpdatedTodayTaskId)
 			{
 				settings.TodayTaskId = today_task_id;
 			}
-			if (hasUpdated4)
+			if (hasUpdatedDeviceUri)
 			{
 				// The server is told about the device only when the push URI has changed.
-				UpdateNotificationAsync(deviceUri1);
+				UpdateNotificationAsync(newDeviceUri);
 			}
-			if (hasUpdated4 || hasUpdated1 || hasUpdated2 || hasUpdated3)
+			if (hasUpdatedDeviceUri || hasUpdatedTodayTasksCount || hasUpdatedOverdueTasksCount || hasUpdatedTodayTaskId)
 			{
 				settings.Save();
 			}
@@ -69,10 +69,10 @@ namespace MelneRiaApp
 		{
 			if (string.IsNullOrEmpty(deviceUri))
 			{
-				Uri deviceUri1 = GetPushNotificationURI(channelName, TimeRecorderService.GetBaseHost());
-				if (deviceUri1 != null)
+				Uri pushNotificationUri = GetPushNotificationURI(channelName, TimeRecorderService.GetBaseHost());
+				if (pushNotificationUri != null)
 				{
-					deviceUri = deviceUri1.ToString();
+					deviceUri = pushNotificationUri.ToString();
 				}
 			}
 			if (!string.IsNullOrEmpty(deviceUri))
@@ -88,8 +88,8 @@ namespace MelneRiaApp
 
 		private void UpdateNotificationAsync(string deviceUri)
 		{
-			string deviceUri1 = UpdateNotificationAsync(deviceUri, App.ChannelName);
-			App.AppSettings.DeviceUri = deviceUri1;
+			string newDeviceUri = UpdateNotificationAsync(deviceUri, App.ChannelName);
+			App.AppSettings.DeviceUri = newDeviceUri;
 		}
 
 		private Uri GetPushNotificationURI(string channelName, Uri baseUri)
