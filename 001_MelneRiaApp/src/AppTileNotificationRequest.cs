@@ -88,8 +88,7 @@ namespace MelneRiaApp
 
 		private void UpdateNotificationAsync(string deviceUri)
 		{
-			string newDeviceUri = UpdateNotificationAsync(deviceUri, App.ChannelName);
-			App.AppSettings.DeviceUri = newDeviceUri;
+			App.AppSettings.DeviceUri = UpdateNotificationAsync(deviceUri, App.ChannelName);
 		}
 
 		private Uri GetPushNotificationURI(string channelName, Uri baseUri)
