@@ -106,7 +106,7 @@ namespace MelneRiaApp {
                 App.AppSettings.UserName = UserNameTextBox.Text;
                 App.AppSettings.Password = PasswordTextBox.Password;
                 App.AppSettings.Save();
-                bool? res = LoginRequest.LoginAsync((succeeded) => {
+                bool? loggedIn = LoginRequest.LoginAsync((succeeded) => {
                     Dispatcher.BeginInvoke(() => {
                         LoginCompleted(succeeded);
                     });
@@ -117,11 +117,11 @@ namespace MelneRiaApp {
                         LoginRequired();
                     });
                 });
-                if (res == null)
+                if (loggedIn == null)
                 {
                     return;
                 }
-                if (res == true)
+                if (loggedIn == true)
                 {
                     LoginCompleted(true);
                 }
