@@ -176,22 +176,22 @@ namespace MelneRiaApp
 			return AppData.SyncDataAsync(AppSettings.Ticket, AppSettings.FoldersSyncTime, AppSettings.TasksSyncTime);
 		}
 
-		private static void OnSyncDataComplete(bool success, long foldersSyncData, long tasksSyncData)
+		private static void OnSyncDataComplete(bool success, long foldersSyncTime, long tasksSyncTime)
 		{
 			if (success)
 			{
 				// A negative sync value means that part was not synced, so its stored time is
 				// kept.
-				if (foldersSyncData >= 0)
+				if (foldersSyncTime >= 0)
 				{
-					AppSettings.FoldersSyncTime = foldersSyncData;
+					AppSettings.FoldersSyncTime = foldersSyncTime;
 				}
-				if (tasksSyncData >= 0)
+				if (tasksSyncTime >= 0)
 				{
-					AppSettings.TasksSyncTime = tasksSyncData;
+					AppSettings.TasksSyncTime = tasksSyncTime;
 				}
 				// Settings are saved only when at least one sync time moved.
-				if (foldersSyncData >= 0 || tasksSyncData >= 0)
+				if (foldersSyncTime >= 0 || tasksSyncTime >= 0)
 				{
 					AppSettings.Save();
 				}
