@@ -115,20 +115,20 @@ namespace MelneRiaApp
 
 		private void FolderListBox_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			StackPanel panel1 = sender as StackPanel;
+			StackPanel rowPanel = sender as StackPanel;
 			// The child layout is fixed by the page's item template: a visible first panel marks a
 			// group header.
-			StackPanel panel2 = panel1.Children[0] as StackPanel;
-			if (panel2.Visibility == Visibility.Visible)
+			StackPanel headerPanel = rowPanel.Children[0] as StackPanel;
+			if (headerPanel.Visibility == Visibility.Visible)
 			{
 				// Group header
-				Grid panel3 = panel2.Children[0] as Grid;
-				m_categoryStoryboardManager.Select(panel3.Children[0] as FrameworkElement);
+				Grid headerGrid = headerPanel.Children[0] as Grid;
+				m_categoryStoryboardManager.Select(headerGrid.Children[0] as FrameworkElement);
 			}
 			else
 			{
 				// Folder
-				m_folderStoryboardManager.Select(panel1.Children[1] as FrameworkElement);
+				m_folderStoryboardManager.Select(rowPanel.Children[1] as FrameworkElement);
 			}
 
 			// The event is left unhandled so that SelectionChanged still fires and navigates.

@@ -47,19 +47,19 @@ namespace MelneRiaApp
         private void FolderListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ListBox listBox = sender as ListBox;
-            MainFolderViewModel f = listBox.SelectedItem as MainFolderViewModel;
-            if (f != null)
+            MainFolderViewModel item = listBox.SelectedItem as MainFolderViewModel;
+            if (item != null)
             {
                 if (this.FolderSelected != null)
                 {
                     // A folder's Id wins; a row with no Id falls back to its CategoryId.
-                    if (!string.IsNullOrEmpty(f.Id))
+                    if (!string.IsNullOrEmpty(item.Id))
                     {
-                        FolderSelected(f.Id);
+                        FolderSelected(item.Id);
                     }
-                    else if (!string.IsNullOrEmpty(f.CategoryId))
+                    else if (!string.IsNullOrEmpty(item.CategoryId))
                     {
-                        this.FolderSelected(f.CategoryId);
+                        this.FolderSelected(item.CategoryId);
                     }
 
                     // Clearing the selection lets the same row fire SelectionChanged again on the
@@ -71,17 +71,17 @@ namespace MelneRiaApp
 
         private void FolderListBox_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {        
-            StackPanel sp = sender as StackPanel;
+            StackPanel rowPanel = sender as StackPanel;
             // The first child panel is the category header; its visibility tells a category row
             // from a folder row.
-            StackPanel current = sp.Children[0] as StackPanel;
-            if (current.Visibility == Visibility.Visible)
+            StackPanel headerPanel = rowPanel.Children[0] as StackPanel;
+            if (headerPanel.Visibility == Visibility.Visible)
             {
-                m_categoryStoryboardManager.Select(current.Children[0] as FrameworkElement, FolderListBox);
+                m_categoryStoryboardManager.Select(headerPanel.Children[0] as FrameworkElement, FolderListBox);
             }   
             else
             {
-                m_folderStoryboardManager.Select(sp.Children[1] as FrameworkElement, FolderListBox);
+                m_folderStoryboardManager.Select(rowPanel.Children[1] as FrameworkElement, FolderListBox);
             }         
             // Left unhandled so the ListBox still sees the press and can change selection.
             e.Handled = false;
