@@ -230,10 +230,10 @@ namespace MelneRiaApp
 
             // The width comes from the shared AutoWidth resource that SetAutoWidth set up in
             // FolderPage_Loaded. It stays null until that has run, which is why it is checked.
-            BindingHelper viewModel = Resources["AutoWidth"] as BindingHelper;
-            if (viewModel.Value != null)
+            BindingHelper autoWidth = Resources["AutoWidth"] as BindingHelper;
+            if (autoWidth.Value != null)
             {
-                this.TasksControl.TasksListWidth = (double)viewModel.Value;
+                this.TasksControl.TasksListWidth = (double)autoWidth.Value;
             }
         }
 
@@ -294,17 +294,17 @@ namespace MelneRiaApp
 
         private void NavigateToTaskPage(string id)
         {
-            var id2 = new Guid(id);
+            var taskId = new Guid(id);
             // A task loaded only by this page is not yet in the global collection. It is added
             // there so TaskPage can find it by id.
-            if (!App.TaskCollection.ContainsKey(id2))
+            if (!App.TaskCollection.ContainsKey(taskId))
             {
                 FolderViewModel folderViewModel = this.DataContext as FolderViewModel;
                 if (folderViewModel.LoadedTasks != null)
                 {
                     foreach (Task task in folderViewModel.LoadedTasks)
                     {
-                        if (task.Id == id2)
+                        if (task.Id == taskId)
                         {
                             App.TaskCollection.Add(task.Id, task);
                             break;
@@ -313,7 +313,7 @@ namespace MelneRiaApp
                 }
             }
 
-            if (App.TaskCollection.ContainsKey(id2))
+            if (App.TaskCollection.ContainsKey(taskId))
             {
                 NavigateTo("/TaskPage.xaml?id=" + id, true);
             }
