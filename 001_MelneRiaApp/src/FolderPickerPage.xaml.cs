@@ -73,11 +73,11 @@ namespace MelneRiaApp
                 // the id but does not navigate back.
                 for (int i = 0; i < FolderListBox.Items.Count; ++i)
                 {
-                     MainFolderViewModel mgvm = FolderListBox.Items[i] as MainFolderViewModel;
+                     MainFolderViewModel mfvm = FolderListBox.Items[i] as MainFolderViewModel;
                      // A row matches the current id by either its category id or its own id,
                      // ignoring case; the first match wins.
-                     if (string.Equals(mgvm.CategoryId, selectId, StringComparison.OrdinalIgnoreCase) ||
-                         string.Equals(mgvm.Id, selectId, StringComparison.OrdinalIgnoreCase))
+                     if (string.Equals(mfvm.CategoryId, selectId, StringComparison.OrdinalIgnoreCase) ||
+                         string.Equals(mfvm.Id, selectId, StringComparison.OrdinalIgnoreCase))
                      {
                          FolderListBox.SelectedIndex = i;
                          break;
