@@ -62,20 +62,20 @@ namespace MelneRiaApp
         /// </summary>
         void OnPropertyChanged(string name, object value)
         {
-            var h = Resources[name] as BindingHelper;
-            h.Value = (bool)value ? String.Empty : "false";
+            var helper = Resources[name] as BindingHelper;
+            helper.Value = (bool)value ? String.Empty : "false";
         }
 
         public double TasksListWidth
         {
             set
             {
-                var h = Resources["GridWidth"] as BindingHelper;
-                h.Value = value;
-                h = Resources["CategoryWidth"] as BindingHelper;
+                var helper = Resources["GridWidth"] as BindingHelper;
+                helper.Value = value;
+                helper = Resources["CategoryWidth"] as BindingHelper;
                 // The category column is the full width minus the 64 pixel button column, so 480
                 // gives 416.
-                h.Value = value - BUTTON_WIDTH;
+                helper.Value = value - BUTTON_WIDTH;
             }
         }
 
@@ -211,10 +211,10 @@ namespace MelneRiaApp
         {
             // Relies on the item template layout: second child Grid, whose second child StackPanel
             // is animated.
-            var sp1 = sender as StackPanel;
-            var sp2 = sp1.Children[1] as Grid;
-            var sp3 = sp2.Children[1] as StackPanel;
-            m_taskStoryboardManager.Select(sp3, TasksListBox);
+            var itemPanel = sender as StackPanel;
+            var taskGrid = itemPanel.Children[1] as Grid;
+            var textPanel = taskGrid.Children[1] as StackPanel;
+            m_taskStoryboardManager.Select(textPanel, TasksListBox);
             // Left unhandled so the ListBox still sees the tap and raises SelectionChanged.
             e.Handled = false;
         }
@@ -328,9 +328,9 @@ namespace MelneRiaApp
 
         public FrameworkElement Unselect()
         {
-            var tmp = m_selectedUI;
+            var selectedUI = m_selectedUI;
             Unselect(m_selectedUI);
-            return tmp;
+            return selectedUI;
         }
 
         public void Unselect(FrameworkElement storyboardUI)
