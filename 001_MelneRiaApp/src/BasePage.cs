@@ -458,7 +458,7 @@ namespace MelneRiaApp
 
         protected ApplicationBarIconButton CreateIconButton(string iconPath, string text, EventHandler clickHandler)
         {
-            var button = new ApplicationBarIconButton(new Uri(iconPath, UriKind.Relative) as Uri);
+            var button = new ApplicationBarIconButton(new Uri(iconPath, UriKind.Relative));
             button.Text = text;
             button.Click += clickHandler;
             return button;

@@ -312,12 +312,12 @@ namespace MelneRiaApp
             if (!String.IsNullOrEmpty(m_unselectStoryboard))
             {
                 // Stop unselect storyboard
-                Storyboard s = GetStoryboard(storyboardUI, m_unselectStoryboard)as Storyboard;
+                Storyboard s = GetStoryboard(storyboardUI, m_unselectStoryboard);
                 StopStoryboard(s);
             }
 
             // Start select storyboard
-            Storyboard sb = GetStoryboard(storyboardUI, m_selectStoryboard) as Storyboard;
+            Storyboard sb = GetStoryboard(storyboardUI, m_selectStoryboard);
             // Begins only if stopped; a running storyboard is left alone rather than retargeted
             // mid play.
             if (SetTarget(sb))
