@@ -527,11 +527,11 @@ namespace MelneRiaApp
             return result;
         }
 
-        private RecurrenceDayOfWeek ToRecurrenceDayOfWeek(bool? b, RecurrenceDayOfWeek type)
+        private RecurrenceDayOfWeek ToRecurrenceDayOfWeek(bool? isChecked, RecurrenceDayOfWeek day)
         {
             // An unchecked box yields the empty flag, so OR-ing all seven gives exactly the
             // checked days.
-            return (b ?? false) ? type : (RecurrenceDayOfWeek)0;
+            return (isChecked ?? false) ? day : (RecurrenceDayOfWeek)0;
         }
 
         private RecurrenceDayOfWeek GetRecurrenceDayOfWeek()
