@@ -239,7 +239,7 @@ namespace MelneRiaApp
         }
 
         /// <summary>
-        /// Gets called when the StartDataPicker value is changed.
+        /// Gets called when the StartDatePicker value is changed.
         /// </summary>
         /// <param name="sender">The object where the event handler is attached.</param>
         /// <param name="e">The event data.</param>
@@ -252,7 +252,7 @@ namespace MelneRiaApp
         }
 
         /// <summary>
-        /// Gets called when the EndDataPicker value is changed.
+        /// Gets called when the EndDatePicker value is changed.
         /// </summary>
         /// <param name="sender">The object where the event handler is attached.</param>
         /// <param name="e">The event data.</param>
