@@ -239,7 +239,7 @@ namespace MelneRiaApp
         }
 
         /// <summary>
-        /// Gets called when the StartDataPicker value is changed.
+        /// Gets called when the StartDatePicker value is changed.
         /// </summary>
         /// <param name="sender">The object where the event handler is attached.</param>
         /// <param name="e">The event data.</param>
@@ -252,7 +252,7 @@ namespace MelneRiaApp
         }
 
         /// <summary>
-        /// Gets called when the EndDataPicker value is changed.
+        /// Gets called when the EndDatePicker value is changed.
         /// </summary>
         /// <param name="sender">The object where the event handler is attached.</param>
         /// <param name="e">The event data.</param>
@@ -527,11 +527,11 @@ namespace MelneRiaApp
             return result;
         }
 
-        private RecurrenceDayOfWeek ToRecurrenceDayOfWeek(bool? b, RecurrenceDayOfWeek type)
+        private RecurrenceDayOfWeek ToRecurrenceDayOfWeek(bool? isChecked, RecurrenceDayOfWeek day)
         {
             // An unchecked box yields the empty flag, so OR-ing all seven gives exactly the
             // checked days.
-            return (b ?? false) ? type : (RecurrenceDayOfWeek)0;
+            return (isChecked ?? false) ? day : (RecurrenceDayOfWeek)0;
         }
 
         private RecurrenceDayOfWeek GetRecurrenceDayOfWeek()
