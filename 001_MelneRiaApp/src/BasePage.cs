@@ -538,8 +538,8 @@ namespace MelneRiaApp
         }
 
         /// <summary>
-        /// Despite its name, this one moves the end date up to the start date; AdjustEndDatePicker
-        /// moves the start date back to the end date.
+        /// After the start date changed, this one moves the end date up to the start date; after the
+        /// end date changed, AdjustEndDatePicker moves the start date back to the end date.
         /// </summary>
         protected bool AdjustStartDatePicker(DatePicker startDatePicker, DatePicker endDatePicker)
         {
