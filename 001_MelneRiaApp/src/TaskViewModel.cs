@@ -657,9 +657,9 @@ namespace MelneRiaApp
         /// </summary>
         private DateTime ToDate(String date, DateTime defaultValue) 
         {
-            DateTime ret;
+            DateTime parsed;
 
-            return !DateTime.TryParse(date, null, DateTimeStyles.AssumeUniversal, out ret) ? defaultValue : ret.ToUniversalTime(); 
+            return !DateTime.TryParse(date, null, DateTimeStyles.AssumeUniversal, out parsed) ? defaultValue : parsed.ToUniversalTime(); 
         }
 
         /// <summary>
